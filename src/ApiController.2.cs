@@ -1,0 +1,572 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using SimpleJSON;
+using UnityEngine.UIElements;
+
+public partial class ApiController : MonoBehaviour {
+
+    // ================================================================
+    // DEPOSITOS / CUENTAS
+    // ================================================================
+
+    private IEnumerator GuardarDepositoAPI(GuardarDepositoViewModel model)
+    {
+        var url = DEFAULT_API + GUARDAR_DEPOSITO;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try
+        {
+            var res = (SimpleJSON.JSONObject)JSON.Parse(response);
+
+            if (!res["success"].AsBool)
+            {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var data = res["objetoGenerico"];
+            if (data != null)
+            {
+                var dep = new Deposito
+                {
+                    Id = data["id"].AsInt,
+                    Cuenta = (string)(string.IsNullOrEmpty((string)data["cuenta"]) ? data["Cuenta"] : data["cuenta"]),
+                    FechaModificacion = DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_modificacion"]) ? data["FechaModificacion"] : data["fecha_modificacion"])),
+                    FechaIni = (!string.IsNullOrEmpty((string)data["fecha_ini"]) || !string.IsNullOrEmpty((string)data["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ini"]) ? data["FechaIni"] : data["fecha_ini"])) : null,
+                    FechaTer = (!string.IsNullOrEmpty((string)data["fecha_ter"]) || !string.IsNullOrEmpty((string)data["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ter"]) ? data["FechaTer"] : data["fecha_ter"])) : null,
+                    NumeroDocumento = data["numero_documento"].AsInt,
+                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)data["monto"]) ? data["Monto"] : data["monto"])),
+                    IdSucursal = data["id_sucursal"].AsInt,
+                    FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_deposito"]) ? data["FechaDeposito"] : data["fecha_deposito"])),
+                };
+            }
+
+            RespuestaGuardarDeposito.Raise();
+            OffCargaScreen.Raise();
+
+            if (!string.IsNullOrEmpty((string)res["mensaje"]))
+                Modal.Raise((string)res["mensaje"]);
+        }
+        catch (Exception ex)
+        {
+            Debug.Log("Error GuardarDepositoAPI: " + ex);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al guardar depósito: " + ex.Message);
+        }
+
+        request.Dispose();
+    }
+
+    public void ObtenerDepositosPorSucursalYRango(ObtenerDepositosRangoViewModel filtro)
+    {
+        StartCoroutine(ObtenerDepositosPorSucursalYRangoAPI(filtro));
+    }
+
+    private IEnumerator ObtenerDepositosPorSucursalYRangoAPI(ObtenerDepositosRangoViewModel filtro)
+    {
+        var url = DEFAULT_API + OBTENER_DEPOSITOS_SUCURSAL_RANGO;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, filtro);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try
+        {
+            var res = (SimpleJSON.JSONObject)JSON.Parse(response);
+
+            if (!res["success"].AsBool)
+            {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var data = res["objetoGenerico"];
+            if (data == null || !data.IsArray)
+            {
+                DataManager.Instance.Depositos.Clear();
+                OffCargaScreen.Raise();
+                Modal.Raise("Sin resultados de depósitos.");
+                request.Dispose();
+                yield break;
+            }
+
+            DataManager.Instance.Depositos.Clear();
+            foreach (var it in data.AsArray)
+            {
+                var d = it.Value;
+                var dep = new Deposito
+                {
+                    Id = d["id"].AsInt,
+                    Cuenta = (string)(string.IsNullOrEmpty((string)d["cuenta"]) ? d["Cuenta"] : d["cuenta"]),
+                    FechaModificacion = DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_modificacion"]) ? d["FechaModificacion"] : d["fecha_modificacion"])),
+                    FechaIni = (!string.IsNullOrEmpty((string)d["fecha_ini"]) || !string.IsNullOrEmpty((string)d["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ini"]) ? d["FechaIni"] : d["fecha_ini"])) : null,
+                    FechaTer = (!string.IsNullOrEmpty((string)d["fecha_ter"]) || !string.IsNullOrEmpty((string)d["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ter"]) ? d["FechaTer"] : d["fecha_ter"])) : null,
+                    NumeroDocumento = d["numero_documento"].AsInt,
+                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)d["monto"]) ? d["Monto"] : d["monto"])),
+                    IdSucursal = d["id_sucursal"].AsInt,
+                    FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_deposito"]) ? d["FechaDeposito"] : d["fecha_deposito"])),
+                };
+                DataManager.Instance.Depositos.Add(dep);
+            }
+
+            RespuestaObtenerDepositos.Raise();
+            OffCargaScreen.Raise();
+        }
+        catch (Exception ex)
+        {
+            Debug.Log("Error ObtenerDepositosPorSucursalYRangoAPI: " + ex);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al consultar depósitos: " + ex.Message);
+        }
+
+        request.Dispose();
+    }
+
+    // ================================================================
+    // CAJA CHICA
+    // ================================================================
+
+    public void ObtenerHistorialCajaChica(int idSucursal, DateTime? fechaInicio = null, DateTime? fechaFin = null) {
+        CajaChicaHistorialRequestVM model = new CajaChicaHistorialRequestVM {
+            IdSucursal = idSucursal,
+            FechaInicio = fechaInicio,
+            FechaFin = fechaFin,
+        };
+        StartCoroutine(ObtenerHistorialCajaChicaAPI(model));
+    }
+
+    private IEnumerator ObtenerHistorialCajaChicaAPI(CajaChicaHistorialRequestVM model) {
+        string url = DEFAULT_API + OBTENER_HISTORIAL_CAJA_CHICA;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+        PrintResult(request, url);
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var data = res["objetoGenerico"];
+            if (data == null) {
+                OffCargaScreen.Raise();
+                Modal.Raise("Sin datos de historial.");
+                request.Dispose();
+                yield break;
+            }
+
+            DataManager.Instance.CajaChicaMovimientos.Clear();
+            foreach (KeyValuePair<string, JSONNode> kvp in data["movimientos"].AsArray) {
+                var mov = kvp.Value;
+                CajaChicaMovimiento cm = new CajaChicaMovimiento {
+                    IdMovimiento = mov["idMovimiento"].AsInt,
+                    IdCajaChica = mov["idCajaChica"].AsInt,
+                    IdSucursal = mov["idSucursal"].AsInt,
+                    NombreSucursal = (string)mov["nombreSucursal"],
+                    IdTipoMovimiento = mov["idTipoMovimiento"].AsInt,
+                    TipoMovimiento = (string)mov["tipoMovimiento"],
+                    Monto = decimal.Parse((string)mov["monto"]),
+                    Descripcion = (string)mov["descripcion"],
+                    FechaMovimiento = DateTime.Parse((string)mov["fechaMovimiento"]),
+                    IdColaborador = mov["idColaborador"].AsInt,
+                    NombreColaborador = (string)mov["nombreColaborador"],
+                    IdRetiro = (string.IsNullOrEmpty((string)mov["idRetiro"])) ? (int?)null : mov["idRetiro"].AsInt,
+                    CupoAnterior = (string.IsNullOrEmpty((string)mov["cupoAnterior"])) ? (decimal?)null : decimal.Parse((string)mov["cupoAnterior"]),
+                    CupoNuevo = (string.IsNullOrEmpty((string)mov["cupoNuevo"])) ? (decimal?)null : decimal.Parse((string)mov["cupoNuevo"]),
+                };
+                DataManager.Instance.CajaChicaMovimientos.Add(cm);
+            }
+
+            var saldoData = data["saldo"];
+            if (saldoData != null) {
+                DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
+                    IdCajaChica = saldoData["idCajaChica"].AsInt,
+                    IdSucursal = saldoData["idSucursal"].AsInt,
+                    Cupo = decimal.Parse((string)saldoData["cupo"]),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
+                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                };
+            }
+
+            RespuestaHistorialCajaChica.Raise();
+            OffCargaScreen.Raise();
+        } catch (Exception e) {
+            Debug.Log("Error al procesar historial caja chica: "+ e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar historial: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void RegistrarMovimientoCajaChica(RegistrarMovimientoCajaChicaRequestVM model) {
+        StartCoroutine(RegistrarMovimientoCajaChicaAPI(model));
+    }
+
+    private IEnumerator RegistrarMovimientoCajaChicaAPI(RegistrarMovimientoCajaChicaRequestVM model) {
+        string url = DEFAULT_API + REGISTRAR_MOV_CAJA_CHICA;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var saldoData = res["objetoGenerico"]["saldo"];
+            if (saldoData != null) {
+                DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
+                    IdCajaChica = saldoData["idCajaChica"].AsInt,
+                    IdSucursal = saldoData["idSucursal"].AsInt,
+                    Cupo = decimal.Parse((string)saldoData["cupo"]),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
+                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                };
+            }
+
+            RespuestaRegistrarMovimientoCajaChica.Raise();
+            OffCargaScreen.Raise();
+            Modal.Raise((string)res["mensaje"]);
+        } catch (Exception e) {
+            Debug.Log("Error al registrar movimiento caja chica: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al registrar movimiento: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void RetiroConReposicionCajaChica(RetiroConReposicionCajaChicaRequestVM model) {
+        StartCoroutine(RetiroConReposicionCajaChicaAPI(model));
+    }
+
+    private IEnumerator RetiroConReposicionCajaChicaAPI(RetiroConReposicionCajaChicaRequestVM model) {
+        string url = DEFAULT_API + RETIRO_CON_REPOSICION_CAJA_CHICA;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var saldoData = res["objetoGenerico"]["saldoCajaChica"];
+            if (saldoData != null) {
+                DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
+                    IdCajaChica = saldoData["idCajaChica"].AsInt,
+                    IdSucursal = saldoData["idSucursal"].AsInt,
+                    Cupo = decimal.Parse((string)saldoData["cupo"]),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
+                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                };
+            }
+
+            RespuestaRetiroConReposicionCajaChica.Raise();
+            OffCargaScreen.Raise();
+            Modal.Raise((string)res["mensaje"]);
+        } catch (Exception e) {
+            Debug.Log("Error en RetiroConReposicionCajaChica: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar retiro con reposición: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void ModificarCupoCajaChica(ModificarCupoCajaChicaRequestVM model) {
+        StartCoroutine(ModificarCupoCajaChicaAPI(model));
+    }
+
+    private IEnumerator ModificarCupoCajaChicaAPI(ModificarCupoCajaChicaRequestVM model) {
+        string url = DEFAULT_API + MODIFICAR_CUPO_CAJA_CHICA;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+        PrintResult(request, url);
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            var data = res["objetoGenerico"];
+            if (data != null) {
+                DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
+                    IdCajaChica = data["idCajaChica"].AsInt,
+                    IdSucursal = data["idSucursal"].AsInt,
+                    Cupo = decimal.Parse((string)data["cupoNuevo"]),
+                    CupoUtilizado = decimal.Parse((string)data["cupoUtilizado"]),
+                    Disponible = decimal.Parse((string)data["disponible"]),
+                };
+            }
+
+            RespuestaModificarCupoCajaChica.Raise();
+            OffCargaScreen.Raise();
+            Modal.Raise((string)res["mensaje"]);
+        } catch (Exception e) {
+            Debug.Log("Error en ModificarCupoCajaChica: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al modificar cupo: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    // ================================================================
+    // ABONOS CRÉDITO (filtrados por día/mes)
+    // ================================================================
+
+    public void ObtenerAbonosCreditoPorDia(int? idSucursal, DateTime fecha) {
+        var model = new ObtenerAbonosCreditoPorDiaViewModel {
+            IdSucursal = idSucursal,
+            FechaDia = fecha
+        };
+        StartCoroutine(ObtenerAbonosCreditoPorDiaAPI(model));
+    }
+
+    private IEnumerator ObtenerAbonosCreditoPorDiaAPI(ObtenerAbonosCreditoPorDiaViewModel model) {
+        string url = DEFAULT_API + OBTENER_ABONOS_DIA;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            SimpleJSON.JSONArray lista = res["objetoGenerico"].AsArray;
+            DataManager.Instance.AbonosCredito.Clear();
+            foreach (KeyValuePair<string, JSONNode> kvp in lista) {
+                var data = kvp.Value;
+                HistorialCreditoResult cred = new HistorialCreditoResult {
+                    Id = data["id"].AsInt,
+                    Fecha = DateTime.Parse((string)data["fecha"]),
+                    Monto = decimal.Parse((string)data["monto"]),
+                    IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
+                    Comentario = (string)data["comentario"],
+                    IdCredito = data["idCredito"].AsInt,
+                    IdSucursal = data["idSucursal"].AsInt,
+                    SucursalNombre = (string)data["nombreSucursal"],
+                    IdCajero = data["idCajero"].AsInt,
+                    CajeroNombre = (string)data["nombreCajero"],
+                    RutCliente = (string)data["rutCliente"],
+                    NombreCliente = (string)data["nombreCliente"],
+                };
+                DataManager.Instance.AbonosCredito.Add(cred);
+            }
+
+            RespuestaAbonosCreditoDia.Raise();
+            OffCargaScreen.Raise();
+        } catch (Exception e) {
+            Debug.Log("Error al procesar abonos por día: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar abonos por día: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void ObtenerAbonosCreditoPorMes(int? idSucursal, int mes, int anio) {
+        var model = new ObtenerAbonosCreditoPorMesViewModel {
+            IdSucursal = idSucursal,
+            Mes = mes,
+            Anio = anio
+        };
+        StartCoroutine(ObtenerAbonosCreditoPorMesAPI(model));
+    }
+
+    private IEnumerator ObtenerAbonosCreditoPorMesAPI(ObtenerAbonosCreditoPorMesViewModel model) {
+        string url = DEFAULT_API + OBTENER_ABONOS_MES;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            SimpleJSON.JSONArray lista = res["objetoGenerico"].AsArray;
+            DataManager.Instance.AbonosCredito.Clear();
+            foreach (KeyValuePair<string, JSONNode> kvp in lista) {
+                var data = kvp.Value;
+                HistorialCreditoResult cred = new HistorialCreditoResult {
+                    Id = data["id"].AsInt,
+                    Fecha = DateTime.Parse((string)data["fecha"]),
+                    Monto = decimal.Parse((string)data["monto"]),
+                    IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
+                    Comentario = (string)data["comentario"],
+                    IdCredito = data["idCredito"].AsInt,
+                    IdSucursal = data["idSucursal"].AsInt,
+                    SucursalNombre = (string)data["nombreSucursal"],
+                    IdCajero = data["idCajero"].AsInt,
+                    CajeroNombre = (string)data["nombreCajero"],
+                    RutCliente = (string)data["rutCliente"],
+                    NombreCliente = (string)data["nombreCliente"],
+                };
+                DataManager.Instance.AbonosCredito.Add(cred);
+            }
+
+            RespuestaAbonosCreditoMes.Raise();
+            OffCargaScreen.Raise();
+        } catch (Exception e) {
+            Debug.Log("Error al procesar abonos por mes: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar abonos por mes: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void AbonarCupoCredito(AbonarCupoCreditoViewModel model) {
+        StartCoroutine(AbonarCupoCreditoAPI(model));
+    }
+
+    private IEnumerator AbonarCupoCreditoAPI(AbonarCupoCreditoViewModel model) {
+        string url = DEFAULT_API + ABONAR_CUPO_CREDITO;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            OffCargaScreen.Raise();
+            Modal.Raise((string)res["mensaje"]);
+            RespuestaAbonarCupoCredito.Raise();
+        } catch(Exception e) {
+            Debug.Log("Error al abonar cupo: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar abono: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void ConsultarClientesConDeudaPorSucursal(int idSucursal) {
+        StartCoroutine(ConsultarClientesConDeudaPorSucursalAPI(idSucursal));
+    }
+
+    private IEnumerator ConsultarClientesConDeudaPorSucursalAPI(int idSucursal) {
+        #region requestbody
+        string url = DEFAULT_API + OBTENER_CLIENTES_CON_DEUDA_POR_SUCURSAL;
+        IdSucursalViewModel model = new IdSucursalViewModel {
+            IdSucursal = idSucursal,
+        };
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        #endregion
+
+        yield return request.SendWebRequest();
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            SimpleJSON.JSONArray listaClientesPorSucursal = res["objetoGenerico"].AsArray;
+            DataManager.Instance.ClientesConDeuda.Clear();
+            foreach (KeyValuePair<string, JSONNode> kvp in listaClientesPorSucursal) {
+                var data = kvp.Value;
+                ClienteDeudorCreditoViewModel clienteDeudor = new ClienteDeudorCreditoViewModel {
+                    idCliente = data["idCliente"].AsInt,
+                    rutCliente = (string)data["rutCliente"],
+                    nombreCliente = (string)data["nombreCliente"],
+                    idCredito = data["idCredito"].AsInt,
+                    cupoUtilizado = decimal.Parse((string)data["cupoUtilizado"]),
+                    fechaUltimoUso = DateTime.Parse((string)data["fechaUltimoUso"]),
+                    montoUltimoUso = decimal.Parse((string)data["montoUltimoUso"]),
+                    idDocumento = data["idDocumento"].AsInt,
+                    idCajero = data["idCajero"].AsInt,
+                    nombreCajero = (string)data["nombreCajero"],
+                    idSucursal = data["idSucursal"].AsInt,
+                    nombreSucursal = (string)data["nombreSucursal"],
+                    diasDesdeUltimoUso = data["diasDesdeUltimoUso"].AsInt
+                };
+                DataManager.Instance.ClientesConDeuda.Add(clienteDeudor);
+            }
+
+            OffCargaScreen.Raise();
+            RespuestaClientesConDeuda.Raise();
+        } catch(Exception e) {
+            Debug.Log("Error al procesar clientes con deuda: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar clientes con deuda: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void ActualizarCupoCredito(ActualizarCupoCreditoViewModel model) {
+        StartCoroutine(ActualizarCupoCreditoAPI(model));
+    }
+
+    private IEnumerator ActualizarCupoCreditoAPI(ActualizarCupoCreditoViewModel model) {
+        #region requestbody
+        string url = DEFAULT_API + ACTUALIZAR_CUPO_CREDITO;
+        UnityWebRequest request = CreateRequestData(url, RequestType.POST, model);
+        #endregion
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+        try {
+            SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
+            if (!res["success"].AsBool) {
+                OffCargaScreen.Raise();
+                Modal.Raise((string)res["error"]);
+                request.Dispose();
+                yield break;
+            }
+
+            OffCargaScreen.Raise();
+            Modal.Raise((string)res["mensaje"]);
+            RespuestaActualizarCupoCredito.Raise();
+        } catch (Exception e) {
+            Debug.Log("Error al procesar respuesta cupo crédito: " + e);
+            OffCargaScreen.Raise();
+            Modal.Raise("Error al procesar respuesta: " + e.Message);
+        }
+        request.Dispose();
+    }
+
+    public void ActualizarEstadoCreditoCliente(int idCliente, bool poseeCredito, int idCajero, int idSucursal) {
+        StartCoroutine(ActualizarEstadoCreditoClienteAPI(idCliente, poseeCredito, idCajero, idSucursal));
+    }
+}

@@ -1,0 +1,27 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BotonId : MonoBehaviour
+{
+    public TMP_Text Nombre;
+    int id;
+    public GameEventIntSO SendId;
+
+    public void SetText(string _text)
+    {
+        Nombre.text = _text;
+    }
+    public void SetId(int _id)
+    {
+        id = _id;
+    }
+
+    /// <summary>
+    /// Sends the id from SetId, or 0 if SetId was never called.
+    /// </summary>
+    public void OnButtonPressed()
+    {
+        SendId.Raise(id);
+    }
+}
