@@ -173,6 +173,58 @@ public partial class ApiController : MonoBehaviour
     
     }
 
+    public void ObtenerDescuentosActivosPorSucursal(int idSucursal)
+    {
+        StartCoroutine(ObtenerDescuentosActivosPorSucursalAPI(idSucursal));
+    }
+
+    public IEnumerator ObtenerDescuentosActivosPorSucursalAPI(int idSucursal)
+    {
+        IdSucursalViewModel data = new IdSucursalViewModel() { IdSucursal = idSucursal };
+        UnityWebRequest request = CreateRequestData(DEFAULT_API + LISTA_DESCUENTOS_SUCURSAL, data: data);
+        yield return request.SendWebRequest();
+
+        string response = request.downloadHandler.text;
+
+        try
+        {
+            JSONObject rta = (JSONObject)JSON.Parse(response);
+            if (!rta["success"].AsBool)
+            {
+                Modal.Raise(rta["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.descuentosSucursal.Clear();
+
+            foreach (var descuentoNode in rta["objetoGenerico"].AsArray)
+            {
+                JSONNode singleDescuento = descuentoNode.Value;
+
+                Descuento d = new Descuento()
+                {
+                    Id = singleDescuento["id"].AsInt,
+                    NombreDescuento = singleDescuento["nombreDescuento"],
+                    PorcentajeDescuento = singleDescuento["porcentajeDescuento"].AsFloat,
+                    Estado = singleDescuento["estado"].AsBool
+                };
+
+                DataManager.Instance.descuentosSucursal.Add(d);
+            }
+
+            DescuentosSucursalRecibidos.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error al obtener descuentos de la sucursal: " + ex.Message);
+        }
+        finally
+        {
+            OffCargaScreen.Raise();
+            request.Dispose();
+        }
+    }
+
     public void ObtenerDescuentosActivosPorProductoYSucursal(int idProducto, int idSucursal)
     {
         StartCoroutine(ObtenerDescuentosActivosPorProductoYSucursalAPI(idProducto, idSucursal));

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using TMPro;
 using ExcelDataReader;
 using UnityEngine.SceneManagement;
+using DatosWeb.Entidades;
 public partial class ApiController : MonoBehaviour
 {
 
@@ -511,7 +512,7 @@ public partial class ApiController : MonoBehaviour
 
     private IEnumerator ObtenerPagoPorIdDocumentoAPI(int idDocumento)
     {
-        string obtenerPagoEndpoint = DEFAULT_API + "ObtenerPagoPorIdDocumento";
+        string obtenerPagoEndpoint = DEFAULT_API + GET_PAGO;
         var requestBody = new IdDocumentoViewModel { IdDocumento = idDocumento };
         var pagoRequest = CreateRequestData(obtenerPagoEndpoint, RequestType.POST, requestBody);
         yield return pagoRequest.SendWebRequest();

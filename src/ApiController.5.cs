@@ -317,7 +317,7 @@ public partial class ApiController : MonoBehaviour
         // instance, so the document sees them.
         documento.ListaItem = listaItem;
 
-        foreach (var itemNode in documentoNode["listaItem"]["items"].AsArray)
+        foreach (SimpleJSON.JSONNode itemNode in documentoNode["listaItem"]["items"].AsArray)
         {
             // Item amounts fall back to 0 when parsing fails, using the same invariant-culture
             // rule as the document totals.
@@ -430,6 +430,7 @@ public partial class ApiController : MonoBehaviour
             // handlers can read the saved document.
             DataManager.Instance.documentoConsultado = doc;
             DataManager.Instance.documentoParaImpresion = doc;
+            DataManager.Instance.documentoAEmitir = DocumentoMapper.ConvertirADocumentoViewModel(doc);
 
             // The success modal is raised before the type-specific event.
             Modal.Raise("Documento registrado con éxito");

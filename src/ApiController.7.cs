@@ -42,15 +42,14 @@ public partial class ApiController : MonoBehaviour
     }
 
     /// <summary>
-    /// Logs the parsed reply of any route under DEFAULT_API. The reply is expected to be a
-    /// top-level JSON array.
+    /// Logs the parsed reply of any route under DEFAULT_API.
     /// </summary>
     public IEnumerator TestURI(string route)
     {
         string uri = DEFAULT_API + route;
         UnityWebRequest ClientesRequest = CreateRequestData(uri, RequestType.GET);
         yield return ClientesRequest.SendWebRequest();
-        JSONArray googleSearch = (JSONArray)JSON.Parse(ClientesRequest.downloadHandler.text);
+        JSONNode googleSearch = JSON.Parse(ClientesRequest.downloadHandler.text);
 
         try
         {

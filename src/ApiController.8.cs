@@ -788,6 +788,38 @@ public partial class ApiController : MonoBehaviour
     {
         StartCoroutine(ListarOrigenesAPI());
     }
+    public IEnumerator ListarOrigenesAPI()
+    {
+        UnityWebRequest origenRequest = CreateRequestData(DEFAULT_API + GET_ORIGENES, RequestType.GET, null);
+        yield return origenRequest.SendWebRequest();
+        var data = JSON.Parse(origenRequest.downloadHandler.text);
+        DataManager.Instance.origenes.Clear();
+        try
+        {
+            if (!data["success"].AsBool)
+            {
+                Modal.Raise(data["error"]);
+            }
+            else
+            {
+                foreach (KeyValuePair<string, JSONNode> item in data["objetoGenerico"].AsArray)
+                {
+                    DataManager.Instance.origenes.Add(new Origen { Id = item.Value["id"].AsInt, Nombre = item.Value["nombre"] });
+                }
+                ListaOrigenesRecibida.Raise();
+            }
+        }
+        catch (Exception e)
+        {
+            Modal.Raise(" Error : " + e.Message);
+        }
+        finally
+        {
+            DataManager.Instance.CompletarTarea();
+            OffCargaScreen.Raise();
+        }
+        origenRequest.Dispose();
+    }
     
     #endregion
 }

@@ -345,13 +345,13 @@ public partial class ApiController : MonoBehaviour
     private const string RETIRO_CON_REPOSICION_CAJA_CHICA = "/api/CajaChica/RetiroConReposicionCajaChica";
     private const string MODIFICAR_CUPO_CAJA_CHICA = "/api/CajaChica/ModificarCupoCajaChica";
 
-    private const string GUARDAR_COSTO_OPERACIONAL = "CostoOperacional/GuardarCostoOperacional";
-    private const string OBTENER_COSTOS_SUCURSAL_RANGO = "CostoOperacional/ObtenerCostosPorSucursalYRango";
+    private const string GUARDAR_COSTO_OPERACIONAL = "/api/CostoOperacional/GuardarCostoOperacional";
+    private const string OBTENER_COSTOS_SUCURSAL_RANGO = "/api/CostoOperacional/ObtenerCostosPorSucursalYRango";
     public GameEventSO RespuestaGuardarCostoOperacional;
     public GameEventSO RespuestaObtenerCostosOperacionales;
 
-    private const string GUARDAR_DEPOSITO = "Deposito/GuardarDeposito";
-    private const string OBTENER_DEPOSITOS_SUCURSAL_RANGO = "Deposito/ObtenerDepositosPorSucursalYRango";
+    private const string GUARDAR_DEPOSITO = "/api/Deposito/GuardarDeposito";
+    private const string OBTENER_DEPOSITOS_SUCURSAL_RANGO = "/api/Deposito/ObtenerDepositosPorSucursalYRango";
     public GameEventSO RespuestaGuardarDeposito;
     public GameEventSO RespuestaObtenerDepositos;
     #endregion

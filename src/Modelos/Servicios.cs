@@ -1,0 +1,51 @@
+using System;
+
+[Serializable]
+public class Servicio
+{
+    public int Id { get; set; }
+    public string Nombre { get; set; }
+    public string Descripcion { get; set; }
+    public decimal Precio { get; set; }
+    public int IdSucursal { get; set; }
+    public int? Minutos { get; set; }
+    public int IdTipoServicio { get; set; }
+    public float? BonificacionPorcentaje { get; set; }
+    public decimal? BonificacionValor { get; set; }
+    public decimal? BonificacionTotal { get; set; }
+}
+
+[Serializable]
+public class AltaModificarServicioViewModel
+{
+    public int? Id { get; set; }
+    public string Nombre { get; set; }
+    public string Descripcion { get; set; }
+    public decimal Precio { get; set; }
+    public int IdSucursal { get; set; }
+    public int? Minutos { get; set; }
+    public int IdTipoServicio { get; set; }
+    public float? BonificacionPorcentaje { get; set; }
+    public decimal? BonificacionValor { get; set; }
+    public decimal? BonificacionTotal { get; set; }
+}
+
+[Serializable]
+public class TraerServiciosViewModel
+{
+    public int IdSucursal { get; set; }
+}
+
+[Serializable]
+public class TipoServicio
+{
+    public int Id { get; set; }
+    public string TipoServicioNombre { get; set; }
+}
+
+[Serializable]
+public class AltaModificarTipoServicioViewModel
+{
+    public int? Id { get; set; }
+    public string TipoServicioNombre { get; set; }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine's API: TextMeshPro widgets (TMP_Text, TMP_InputField).
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace TMPro
+{
+    public class TMP_Text : MonoBehaviour
+    {
+        public string text { get; set; } = "";
+        public Color color = new Color(1f, 1f, 1f);
+    }
+
+    public class TMP_InputField : MonoBehaviour
+    {
+        string texto = "";
+        public UnityEvent<string> onValueChanged = new UnityEvent<string>();
+        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
+        public bool readOnly;
+
+        public string text
+        {
+            get => texto;
+            set
+            {
+                value = value ?? "";
+                if (value == texto) return;
+                texto = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+}
