@@ -84,7 +84,7 @@ public class ReglasTests : Prueba
         Assert.Equal(new[] { "901", "10.999", "0", "activo", "Los importes en efectivo no pueden ser menores que el Total a Pagar." }, Totales());
         R("escribir PagoHandler.CantidadDolares 2\nescribir PagoHandler.ValorDolar cero");
         Assert.Equal("Valor inválido", T("PagoHandler.ConversionDolarAPesos"));
-        R("fila PagoHandler.importesContent 1 Remover\nclic PagoHandler.LimpiarImporteEnDolares\ncerrar PagoHandler");
+        R("clic PagoHandler.importesContent.1.Remover\nclic PagoHandler.LimpiarImporteEnDolares\ncerrar PagoHandler");
         Assert.Equal(new[] { "10.900", "1.000", "0", "activo", "Los importes en efectivo no pueden ser menores que el Total a Pagar." }, Totales());
     }
 
@@ -103,7 +103,7 @@ public class ReglasTests : Prueba
             var sinCaja = R("escribir PagoHandler.pagoComentariosText Factura 7781\nescribir PagoHandler.CantidadDolares \nescribir PagoHandler.importesContent.1.Monto 5000\n" +
                 "escribir PagoHandler.importesContent.1.Comprobante TX-99\nclic DataManager.ResetearCaja\nclic PagoHandler.RegistrarPago");
             Tiene(sinCaja, Revisar + " Debe seleccionar una Caja para operar.");
-            Tiene(R("fila PagoHandler.importesContent 1 Remover\nclic PagoHandler.RegistrarPago\nclic PagoHandler.LimpiarTotales\ncerrar PagoHandler"),
+            Tiene(R("clic PagoHandler.importesContent.1.Remover\nclic PagoHandler.RegistrarPago\nclic PagoHandler.LimpiarTotales\ncerrar PagoHandler"),
                 Revisar + "Debe agregar y completar al menos un importe.");
         }
         finally { voucher.idTipoDocumento = 2; }
