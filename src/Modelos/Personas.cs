@@ -34,18 +34,7 @@ public class DatosParticular
 
 // Alta o modificación de cliente persona: los datos que ObtenerDatosPersona devuelve.
 [Serializable]
-public class ClienteParticular
-{
-    public string id_rut;
-    public string nombre;
-    public string fecha_nacimiento;
-    public string direccion;
-    public string comuna;
-    public string ciudad;
-    public string telefono_principal;
-    public string telefono_secundario;
-    public string email;
-}
+public class ClienteParticular : DatosParticular { }
 
 // Alta o modificación de cliente empresa: los datos que ObtenerDatosEmpresa devuelve.
 [Serializable]
