@@ -426,8 +426,8 @@ public partial class ApiController : MonoBehaviour
             Documento doc = ConvertirJSONADocumento(jsonResponse["objetoGenerico"]);
 
 
-            // Both fields point to the same instance. They are set before any event is raised, so
-            // handlers can read the saved document.
+            // The three fields hold the saved document: the first two point to the same instance, the third
+            // is its view model. They are set before any event is raised, so handlers can read the saved document.
             DataManager.Instance.documentoConsultado = doc;
             DataManager.Instance.documentoParaImpresion = doc;
             DataManager.Instance.documentoAEmitir = DocumentoMapper.ConvertirADocumentoViewModel(doc);

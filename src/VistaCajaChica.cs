@@ -73,6 +73,7 @@ public class VistaCajaChica : MonoBehaviour
 
     public void ActualizarPagina()
     {
+        LimpiarLista(ColumnTransform);
         if (historialCajaChicaResults.Count == 0)
         {
             LimpiarFormulatio();

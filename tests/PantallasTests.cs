@@ -60,19 +60,29 @@ public class PantallasTests : Prueba
     }
 
     [Fact]
-    public void CajaChica_MuestraLosMovimientosYLosSaldos()
+    public void CajaChica_MuestraLosMovimientosLosSaldosYLasPaginas()
     {
         int s = SucursalPropia("Sucursal Caja Chica Vista");
         CajaChica(s, 50000, 12000);
+        for (int n = 3; n <= 12; n++) Api("RegistrarMovimientoCajaChica", new RegistrarMovimientoCajaChicaRequestVM
+        { IdSucursal = s, IdTipoMovimiento = 1, Monto = 1000, Descripcion = "Peaje " + n, IdColaborador = E.IdCajero });
+        string hoy = DateTime.Now.ToString("dd-MM-yyyy");
+        int[] Numeros() => R("ver VistaCajaChica.ColumnTransform").Select(f => int.Parse(f.Split('\t')[0].Split(' ')[1])).ToArray();
 
         var salida = R("abrir VistaCajaChica\nclic VistaCajaChica.SolicitarHistorialCajaChica");
 
         Tiene(salida, "evento: OnCargaScreen", "evento: RespuestaHistorialCajaChica");
-        string hoy = DateTime.Now.ToString("dd-MM-yyyy");
         Assert.Equal(new[] { $"1: 1\t{hoy}\tCupo inicial\tCarla Cajera\tCambio de cupo\t50.000", $"2: 2\t{hoy}\tCompra de café\tCarla Cajera\tSalida\t12.000" },
-            R("ver VistaCajaChica.ColumnTransform"));
-        Assert.Equal(new[] { "50.000", "38.000", "12.000", "Sucursal Caja Chica Vista", "2", "1", "1" },
+            R("ver VistaCajaChica.ColumnTransform").Take(2));
+        Assert.Equal(Enumerable.Range(1, 10), Numeros());
+        Assert.Equal(new[] { "50.000", "28.000", "22.000", "Sucursal Caja Chica Vista", "12", "1", "2" },
             new[] { "CupoTotal", "CupoDisponible", "MontoUtilizado", "Sucursal", "totalElementosText", "paginaActualText", "TotalPaginasText" }.Select(c => T("VistaCajaChica." + c)));
+        R("clic VistaCajaChica.SiguientePagina");
+        Assert.Equal(new[] { $"1: 11\t{hoy}\tPeaje 11\tCarla Cajera\tSalida\t1.000", $"2: 12\t{hoy}\tPeaje 12\tCarla Cajera\tSalida\t1.000" },
+            R("ver VistaCajaChica.ColumnTransform"));
+        Assert.Equal("2", T("VistaCajaChica.paginaActualText"));
+        R("clic VistaCajaChica.PaginaAnterior");
+        Assert.Equal(Enumerable.Range(1, 10), Numeros());
         R("cerrar VistaCajaChica");
     }
 

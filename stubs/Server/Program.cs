@@ -1,12 +1,12 @@
 // Stand-in for the REST server that the POS client calls (ApiController's LOCAL_API). It serves only the
 // routes that the client calls, over HTTPS with a self-signed certificate made at start, and keeps its data
 // in memory: what the client stores, plus the rows of the JSON file named on the command line (seed data for
-// what the client has no call to create). Usage: dotnet Server.dll [seed.json] [--urls https://localhost:32771]
+// what the client has no call to create). Usage: dotnet Server.dll [seed.json]
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 
-var url = args.SkipWhile(a => a != "--urls").Skip(1).FirstOrDefault() ?? "https://localhost:32771";
+const string url = "https://localhost:32771";
 var seed = args.FirstOrDefault(a => a.EndsWith(".json"));
 if (seed != null) Db.Seed(File.ReadAllText(seed));
 Area1.Map();
@@ -19,7 +19,7 @@ builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCert
 builder.WebHost.UseUrls(url);
 var app = builder.Build();
 app.Run(Api.Handle);
-Console.WriteLine("Server listening on " + url);
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Server listening on " + url));
 app.Run();
 
 /// <summary>One in-memory table store; rows are kept in the spelling that the client reads back.</summary>

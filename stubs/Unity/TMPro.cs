@@ -7,14 +7,12 @@ namespace TMPro
     public class TMP_Text : MonoBehaviour
     {
         public string text { get; set; } = "";
-        public Color color = new Color(1f, 1f, 1f);
     }
 
     public class TMP_InputField : MonoBehaviour
     {
         string texto = "";
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
-        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
         public bool readOnly;
 
         public string text

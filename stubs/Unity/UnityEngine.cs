@@ -191,10 +191,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
-    }
+    public class ScriptableObject : Object { }
 
     public class YieldInstruction { }
 
@@ -203,24 +200,16 @@ namespace UnityEngine
         public virtual bool isDone { get; }
     }
 
-    public class WaitForSeconds : YieldInstruction
-    {
-        internal readonly double segundos;
-        public WaitForSeconds(float seconds) => segundos = seconds;
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal IEnumerator rutina;
         internal MonoBehaviour propietario;
         internal bool terminada;
-        Stopwatch desde;
 
         internal bool Lista() => rutina.Current switch
         {
             AsyncOperation op => op.isDone,
             Coroutine c => c.terminada,
-            WaitForSeconds w => desde.Elapsed.TotalSeconds >= w.segundos,
             _ => true,
         };
 
@@ -229,11 +218,7 @@ namespace UnityEngine
         {
             try
             {
-                if (rutina.MoveNext())
-                {
-                    desde = Stopwatch.StartNew();
-                    return true;
-                }
+                if (rutina.MoveNext()) return true;
             }
             catch (Exception e) { Debug.LogException(e); }
             terminada = true;
