@@ -45,7 +45,7 @@ public class AbonoCajaChica : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -70,7 +70,7 @@ public class AbonoCajaChica : MonoBehaviour
 
         if (monto != "")
         {
-            Abono.Monto = decimal.Parse(monto);
+            Abono.Monto = decimal.TryParse(monto, out decimal valor) ? valor : 0;
         }
         else
         {
@@ -118,7 +118,7 @@ public class AbonoCajaChica : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -143,7 +143,7 @@ public class AbonoCajaChica : MonoBehaviour
 
         if (monto != "")
         {
-            AbonoConRetiro.Monto = decimal.Parse(monto);
+            AbonoConRetiro.Monto = decimal.TryParse(monto, out decimal valor) ? valor : 0;
         }
         else
         {

@@ -42,7 +42,7 @@ public class AbonoCreditoCliente : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -67,7 +67,7 @@ public class AbonoCreditoCliente : MonoBehaviour
 
         if (monto != "")
         {
-            Abono.Monto = decimal.Parse(monto);
+            Abono.Monto = decimal.TryParse(monto, out decimal valor) ? valor : 0;
         }
         else
         {

@@ -60,9 +60,9 @@ public class ActualizarCupoCajaChica : MonoBehaviour
             validacion = false;
         }
 
-        if (monto != "")
+        if (decimal.TryParse(monto, out decimal valor) && valor > 0)
         {
-            NuevoCupo.NuevoCupo = decimal.Parse(monto);
+            NuevoCupo.NuevoCupo = valor;
         }
         else
         {

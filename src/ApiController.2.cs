@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -43,7 +44,7 @@ public partial class ApiController : MonoBehaviour {
                     FechaIni = (!string.IsNullOrEmpty((string)data["fecha_ini"]) || !string.IsNullOrEmpty((string)data["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ini"]) ? data["FechaIni"] : data["fecha_ini"])) : null,
                     FechaTer = (!string.IsNullOrEmpty((string)data["fecha_ter"]) || !string.IsNullOrEmpty((string)data["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ter"]) ? data["FechaTer"] : data["fecha_ter"])) : null,
                     NumeroDocumento = data["numero_documento"].AsInt,
-                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)data["monto"]) ? data["Monto"] : data["monto"])),
+                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)data["monto"]) ? data["Monto"] : data["monto"]), CultureInfo.InvariantCulture),
                     IdSucursal = data["id_sucursal"].AsInt,
                     FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_deposito"]) ? data["FechaDeposito"] : data["fecha_deposito"])),
                 };
@@ -111,7 +112,7 @@ public partial class ApiController : MonoBehaviour {
                     FechaIni = (!string.IsNullOrEmpty((string)d["fecha_ini"]) || !string.IsNullOrEmpty((string)d["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ini"]) ? d["FechaIni"] : d["fecha_ini"])) : null,
                     FechaTer = (!string.IsNullOrEmpty((string)d["fecha_ter"]) || !string.IsNullOrEmpty((string)d["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ter"]) ? d["FechaTer"] : d["fecha_ter"])) : null,
                     NumeroDocumento = d["numero_documento"].AsInt,
-                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)d["monto"]) ? d["Monto"] : d["monto"])),
+                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)d["monto"]) ? d["Monto"] : d["monto"]), CultureInfo.InvariantCulture),
                     IdSucursal = d["id_sucursal"].AsInt,
                     FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_deposito"]) ? d["FechaDeposito"] : d["fecha_deposito"])),
                 };
@@ -178,14 +179,14 @@ public partial class ApiController : MonoBehaviour {
                     NombreSucursal = (string)mov["nombreSucursal"],
                     IdTipoMovimiento = mov["idTipoMovimiento"].AsInt,
                     TipoMovimiento = (string)mov["tipoMovimiento"],
-                    Monto = decimal.Parse((string)mov["monto"]),
+                    Monto = decimal.Parse((string)mov["monto"], CultureInfo.InvariantCulture),
                     Descripcion = (string)mov["descripcion"],
                     FechaMovimiento = DateTime.Parse((string)mov["fechaMovimiento"]),
                     IdColaborador = mov["idColaborador"].AsInt,
                     NombreColaborador = (string)mov["nombreColaborador"],
                     IdRetiro = (string.IsNullOrEmpty((string)mov["idRetiro"])) ? (int?)null : mov["idRetiro"].AsInt,
-                    CupoAnterior = (string.IsNullOrEmpty((string)mov["cupoAnterior"])) ? (decimal?)null : decimal.Parse((string)mov["cupoAnterior"]),
-                    CupoNuevo = (string.IsNullOrEmpty((string)mov["cupoNuevo"])) ? (decimal?)null : decimal.Parse((string)mov["cupoNuevo"]),
+                    CupoAnterior = (string.IsNullOrEmpty((string)mov["cupoAnterior"])) ? (decimal?)null : decimal.Parse((string)mov["cupoAnterior"], CultureInfo.InvariantCulture),
+                    CupoNuevo = (string.IsNullOrEmpty((string)mov["cupoNuevo"])) ? (decimal?)null : decimal.Parse((string)mov["cupoNuevo"], CultureInfo.InvariantCulture),
                 };
                 DataManager.Instance.CajaChicaMovimientos.Add(cm);
             }
@@ -195,9 +196,9 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"]),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
-                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
@@ -235,9 +236,9 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"]),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
-                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
@@ -276,9 +277,9 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"]),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"]),
-                    Disponible = decimal.Parse((string)saldoData["disponible"]),
+                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
@@ -318,9 +319,9 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = data["idCajaChica"].AsInt,
                     IdSucursal = data["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)data["cupoNuevo"]),
-                    CupoUtilizado = decimal.Parse((string)data["cupoUtilizado"]),
-                    Disponible = decimal.Parse((string)data["disponible"]),
+                    Cupo = decimal.Parse((string)data["cupoNuevo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse((string)data["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse((string)data["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
@@ -369,7 +370,7 @@ public partial class ApiController : MonoBehaviour {
                 HistorialCreditoResult cred = new HistorialCreditoResult {
                     Id = data["id"].AsInt,
                     Fecha = DateTime.Parse((string)data["fecha"]),
-                    Monto = decimal.Parse((string)data["monto"]),
+                    Monto = decimal.Parse((string)data["monto"], CultureInfo.InvariantCulture),
                     IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
                     Comentario = (string)data["comentario"],
                     IdCredito = data["idCredito"].AsInt,
@@ -424,7 +425,7 @@ public partial class ApiController : MonoBehaviour {
                 HistorialCreditoResult cred = new HistorialCreditoResult {
                     Id = data["id"].AsInt,
                     Fecha = DateTime.Parse((string)data["fecha"]),
-                    Monto = decimal.Parse((string)data["monto"]),
+                    Monto = decimal.Parse((string)data["monto"], CultureInfo.InvariantCulture),
                     IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
                     Comentario = (string)data["comentario"],
                     IdCredito = data["idCredito"].AsInt,
@@ -511,9 +512,9 @@ public partial class ApiController : MonoBehaviour {
                     rutCliente = (string)data["rutCliente"],
                     nombreCliente = (string)data["nombreCliente"],
                     idCredito = data["idCredito"].AsInt,
-                    cupoUtilizado = decimal.Parse((string)data["cupoUtilizado"]),
+                    cupoUtilizado = decimal.Parse((string)data["cupoUtilizado"], CultureInfo.InvariantCulture),
                     fechaUltimoUso = DateTime.Parse((string)data["fechaUltimoUso"]),
-                    montoUltimoUso = decimal.Parse((string)data["montoUltimoUso"]),
+                    montoUltimoUso = decimal.Parse((string)data["montoUltimoUso"], CultureInfo.InvariantCulture),
                     idDocumento = data["idDocumento"].AsInt,
                     idCajero = data["idCajero"].AsInt,
                     nombreCajero = (string)data["nombreCajero"],

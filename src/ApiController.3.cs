@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -86,6 +87,7 @@ public partial class ApiController : MonoBehaviour
             catch (Exception parseEx)
             {
                 Debug.Log("Error al deserializar cliente actualizado: " + parseEx);
+                OffCargaScreen.Raise();
                 Modal.Raise("Error al procesar cliente actualizado: " + parseEx.Message);
                 yield break;
             }
@@ -143,8 +145,8 @@ public partial class ApiController : MonoBehaviour
                 yield break;
             }
 
-            // decimal.Parse, float.Parse and DateTime.Parse use the current culture, so the
-            // service's number and date text must match the device's separators. Empty optional
+            // decimal.Parse and float.Parse read the service's numbers with the invariant culture;
+            // DateTime.Parse uses the current culture for the dates. Empty optional
             // dates and an empty interez become null instead of throwing.
             CreditoCliente parsedCredito = new CreditoCliente
             {
@@ -158,9 +160,9 @@ public partial class ApiController : MonoBehaviour
                 ClientePoseeCredito = creditoData["clientePoseeCredito"].AsBool,
                 ClienteIdTipoCliente = creditoData["clienteIdTipoCliente"].AsInt,
                 IdCredito = creditoData["idCredito"].AsInt,
-                Cupo = decimal.Parse(creditoData["cupo"]),
-                CupoUtilizado = decimal.Parse(creditoData["cupoUtilizado"]),
-                VencimientoPeriodo = decimal.Parse(creditoData["vencimientoPeriodo"]),
+                Cupo = decimal.Parse(creditoData["cupo"], CultureInfo.InvariantCulture),
+                CupoUtilizado = decimal.Parse(creditoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                VencimientoPeriodo = decimal.Parse(creditoData["vencimientoPeriodo"], CultureInfo.InvariantCulture),
                 CreditoFechaAlta = string.IsNullOrEmpty(creditoData["creditoFechaAlta"])
                     ? null : DateTime.Parse(creditoData["creditoFechaAlta"]),
                 CreditoFechaBaja = string.IsNullOrEmpty(creditoData["creditoFechaBaja"])
@@ -168,7 +170,7 @@ public partial class ApiController : MonoBehaviour
                 CreditoFechaModificacion = string.IsNullOrEmpty(creditoData["creditoFechaModificacion"])
                     ? null : DateTime.Parse(creditoData["creditoFechaModificacion"]),
                 DiaPago = creditoData["diaPago"].AsInt,
-                Interez = string.IsNullOrEmpty(creditoData["interez"]) ? null : float.Parse(creditoData["interez"])
+                Interez = string.IsNullOrEmpty(creditoData["interez"]) ? null : float.Parse(creditoData["interez"], CultureInfo.InvariantCulture)
             };
 
             // Assigned only after every field parsed, so RespuestaCreditoCliente listeners never
@@ -228,7 +230,7 @@ public partial class ApiController : MonoBehaviour
                 {
                     Id = trx["id"].AsInt,
                     Fecha = DateTime.Parse(trx["fecha"]),
-                    Monto = decimal.Parse(trx["monto"]),
+                    Monto = decimal.Parse(trx["monto"], CultureInfo.InvariantCulture),
                     IdTipoMovimiento = trx["idTipoMovimiento"].AsInt,
                     TipoMovimientoNombre = trx["tipoMovimientoNombre"],
                     IdCredito = trx["idCredito"].AsInt,
@@ -416,7 +418,7 @@ public partial class ApiController : MonoBehaviour
             }
 
             // Aquí el .NET devuelve { mensaje: "..."} o error
-            Modal.Raise(jsonResult["mensaje"] ?? "Pago anulado con éxito.");
+            Modal.Raise((string)jsonResult["mensaje"] ?? "Pago anulado con éxito.");
 
             // Señal de éxito
             AnulacionExitosa.Raise();

@@ -218,10 +218,12 @@ public partial class ApiController : MonoBehaviour
 
                 DataManager.Instance.listaConsultada = listaItem;
 
+                OffCargaScreen.Raise();
                 ListaRecibida.Raise();
             }
             else
             {
+                OffCargaScreen.Raise();
                 Modal.Raise("Error: El objetoGenerico no es un JSONObject.");
             }
 
@@ -611,15 +613,13 @@ public partial class ApiController : MonoBehaviour
 
         yield return categoriaRequest.SendWebRequest();
 
-        // Parsed outside the try, so an exception thrown by the parse itself is not handled by the
-        // catch blocks below.
-        var responses = JSON.Parse(categoriaRequest.downloadHandler.text);
         // Categories are cleared before the success flag is checked. An error response leaves the
         // list empty, and a failure partway through leaves only the categories already added,
         // never the previous set.
         DataManager.Instance.LimpiarCategorias();
         try
         {
+            var responses = JSON.Parse(categoriaRequest.downloadHandler.text);
             JSONArray categoriasJson = responses["objetoGenerico"].AsArray;
 
             // chequeo respuesta
@@ -949,6 +949,8 @@ public partial class ApiController : MonoBehaviour
                 catch (Exception e)
                 {
                     Debug.Log("Error " + e);
+                    OffCargaScreen.Raise();
+                    RespuestaConsultaCliente.Raise("Error " + e);
                 }
             }
 
@@ -1041,6 +1043,8 @@ public partial class ApiController : MonoBehaviour
                 catch (Exception e)
                 {
                     Debug.Log("Error " + e);
+                    OffCargaScreen.Raise();
+                    RespuestaConsultaCliente.Raise("Error " + e);
                 }
             }
 
@@ -1087,10 +1091,12 @@ public partial class ApiController : MonoBehaviour
             // chequeo respuesta
             if (!responseJson["success"].AsBool)
             {
+                OffCargaScreen.Raise();
                 Modal.Raise(responseJson["error"]);
             }
             else
             {
+                OffCargaScreen.Raise();
                 Modal.Raise(responseJson["mensaje"]);
 
                 AltaClientesExitosa.Raise();

@@ -25,10 +25,12 @@ public partial class ApiController : MonoBehaviour
             JSONObject googleSearch = (JSONObject)JSON.Parse(response);
             if (!googleSearch["success"].AsBool)
             {
+                OffCargaScreen.Raise();
                 Modal.Raise((string)googleSearch["error"]);
             }
             else
             {
+                OffCargaScreen.Raise();
                 Modal.Raise((string)googleSearch["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
@@ -465,12 +467,12 @@ public partial class ApiController : MonoBehaviour
         UnityWebRequest sucursalesRequest = CreateRequestData(uri, RequestType.GET);
         yield return sucursalesRequest.SendWebRequest();
 
-        JSONNode response = JSON.Parse(sucursalesRequest.downloadHandler.text);
         // Sucursales are cleared before the reply is checked, so a failure leaves the list empty.
         this.DataManager.LimpiarSucursales();
 
         try
         {
+            JSONNode response = JSON.Parse(sucursalesRequest.downloadHandler.text);
             JSONArray data = response["objetoGenerico"].AsArray;
 
             if (!response["success"].AsBool)
@@ -525,9 +527,10 @@ public partial class ApiController : MonoBehaviour
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
             OffCargaScreen.Raise();
+            Modal.Raise(" Error : " + e.Message);
         }
         finally
         {
@@ -589,6 +592,7 @@ public partial class ApiController : MonoBehaviour
             {
                 Debug.LogError("Error procesando la respuesta: " + e.Message + "\nRespuesta JSON: " + response);
                 OffCargaScreen.Raise();
+                Modal.Raise("Error procesando la respuesta: " + e.Message);
             }
         }
 
@@ -606,12 +610,12 @@ public partial class ApiController : MonoBehaviour
         UnityWebRequest plazasRequest = CreateRequestData(uri, RequestType.GET);
         yield return plazasRequest.SendWebRequest();
 
-        JSONNode response = JSON.Parse(plazasRequest.downloadHandler.text);
         // Plazas are cleared before the reply is checked, so a failure leaves the list empty.
         DataManager.LimpiarPlazas();
 
         try
         {
+            JSONNode response = JSON.Parse(plazasRequest.downloadHandler.text);
             JSONArray data = response["objetoGenerico"].AsArray;
 
             if (!response["success"].AsBool)
@@ -646,9 +650,10 @@ public partial class ApiController : MonoBehaviour
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
             OffCargaScreen.Raise();
+            Modal.Raise(" Error : " + e.Message);
         }
         finally
         {
@@ -690,9 +695,10 @@ public partial class ApiController : MonoBehaviour
                 PlazaModificacionOAltaExitoso.Raise();
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
             OffCargaScreen.Raise();
+            Modal.Raise(" Error : " + e.Message);
         }
 
         plazaRequest.Dispose();

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using SimpleJSON;
 using System;
+using System.Globalization;
 
 public partial class ApiController : MonoBehaviour
 {
@@ -399,6 +400,7 @@ public partial class ApiController : MonoBehaviour
             {
                 OffCargaScreen.Raise();
                 Modal.Raise(root["error"]);
+                request.Dispose();
                 yield break;
             }
 
@@ -416,10 +418,10 @@ public partial class ApiController : MonoBehaviour
                     Descripcion = objAux["descripccion"],
                     Tipo = objAux["tipo"],
                     FormaDePago = objAux["forma_de_pago"],
-                    Iva = string.IsNullOrEmpty(objAux["iva"]) ? null : decimal.Parse(objAux["iva"]),
-                    Descuento = string.IsNullOrEmpty(objAux["descuento"]) ? null : decimal.Parse(objAux["descuento"]),
-                    TotalConIva = decimal.Parse(objAux["total_con_iva"]),
-                    TotalNeto = string.IsNullOrEmpty(objAux["total_neto"]) ? null : decimal.Parse(objAux["total_neto"]),
+                    Iva = string.IsNullOrEmpty(objAux["iva"]) ? null : decimal.Parse(objAux["iva"], CultureInfo.InvariantCulture),
+                    Descuento = string.IsNullOrEmpty(objAux["descuento"]) ? null : decimal.Parse(objAux["descuento"], CultureInfo.InvariantCulture),
+                    TotalConIva = decimal.Parse(objAux["total_con_iva"], CultureInfo.InvariantCulture),
+                    TotalNeto = string.IsNullOrEmpty(objAux["total_neto"]) ? null : decimal.Parse(objAux["total_neto"], CultureInfo.InvariantCulture),
                     IdEstadoPago = objAux["id_estadoPago"].AsInt,
                     IdCategoriaCosto = string.IsNullOrEmpty(objAux["id_categoriaCosto"]) ? null : objAux["id_categoriaCosto"].AsInt,
                     FechaVencimiento = string.IsNullOrEmpty(objAux["fecha_vencimiento"]) ? null : DateTime.Parse(objAux["fecha_vencimiento"]),
@@ -463,6 +465,7 @@ public partial class ApiController : MonoBehaviour
             {
                 OffCargaScreen.Raise();
                 Modal.Raise(root["error"]);
+                request.Dispose();
                 yield break;
             }
 
@@ -472,6 +475,7 @@ public partial class ApiController : MonoBehaviour
                 DataManager.Instance.CostosOperacionales.Clear();
                 OffCargaScreen.Raise();
                 Modal.Raise("Sin resultados de costos operacionales.");
+                request.Dispose();
                 yield break;
             }
 
@@ -489,10 +493,10 @@ public partial class ApiController : MonoBehaviour
                     Descripcion = item["descripccion"],
                     Tipo = item["tipo"],
                     FormaDePago = item["forma_de_pago"],
-                    Iva = string.IsNullOrEmpty(item["iva"]) ? null : decimal.Parse(item["iva"]),
-                    Descuento = string.IsNullOrEmpty(item["descuento"]) ? null : decimal.Parse(item["descuento"]),
-                    TotalConIva = decimal.Parse(item["total_con_iva"]),
-                    TotalNeto = string.IsNullOrEmpty(item["total_neto"]) ? null : decimal.Parse(item["total_neto"]),
+                    Iva = string.IsNullOrEmpty(item["iva"]) ? null : decimal.Parse(item["iva"], CultureInfo.InvariantCulture),
+                    Descuento = string.IsNullOrEmpty(item["descuento"]) ? null : decimal.Parse(item["descuento"], CultureInfo.InvariantCulture),
+                    TotalConIva = decimal.Parse(item["total_con_iva"], CultureInfo.InvariantCulture),
+                    TotalNeto = string.IsNullOrEmpty(item["total_neto"]) ? null : decimal.Parse(item["total_neto"], CultureInfo.InvariantCulture),
                     IdEstadoPago = item["id_estadoPago"].AsInt,
                     IdCategoriaCosto = string.IsNullOrEmpty(item["id_categoriaCosto"]) ? null : item["id_categoriaCosto"].AsInt,
                     FechaVencimiento = string.IsNullOrEmpty(item["fecha_vencimiento"]) ? null : DateTime.Parse(item["fecha_vencimiento"]),

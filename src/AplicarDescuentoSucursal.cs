@@ -85,6 +85,8 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         // Only discounts with Estado set are shown.
         DescuentosRegistrados = DataManager.Instance.descuentosSucursal;
         DescuentosActuales = DescuentosRegistrados.Where(d => d.Estado).ToList();
+        // Inicializar paginación
+        InicializarPaginacion(DescuentosActuales.Count);
         ActualizarPagina();
         PopulatePrecioTotal();
     }
@@ -103,13 +105,10 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         if (DescuentosActuales.Count == 0)
         {
             // The rows are already cleared, so an empty result leaves only the first child and a
-            // message. The pagination labels keep their old values.
+            // message. The page labels keep their old values.
             RespuestaConsulta("0 Descuentos en Productos encontrados.");
             return;
         }
-
-        // Inicializar paginación
-        InicializarPaginacion(DescuentosActuales.Count);
 
         // Actualizar visibilidad de botones de paginación
         botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();

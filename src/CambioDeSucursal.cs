@@ -23,6 +23,11 @@ public class CambioDeSucursal : MonoBehaviour
        OutText.text = "";
     }
 
+    private void OnDisable()
+    {
+        PlazasDropdown.OnValueChanged.RemoveListener(OnPlazaDropdownValueChanged);
+    }
+
 
 
     public void CambiarSucursal()

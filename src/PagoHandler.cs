@@ -118,7 +118,7 @@ public class PagoHandler : MonoBehaviour
             return;
         }
 
-        if (!decimal.TryParse(ValorDolar.text, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal tipoCambio) || tipoCambio <= 0)
+        if (!decimal.TryParse(ValorDolar.text.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out decimal tipoCambio) || tipoCambio <= 0)
         {
             ConversionDolarAPesos.text = "Valor inválido";
             // No agregues el importe aquí
@@ -191,8 +191,11 @@ public void CalcularTotales()
             SaldoPendiente = 0;
             OutText.text = "";
 
-            // Vuelto = TotalAbonado - TotalAPagar
-            Vuelto = TotalAbonado - TotalAPagar;
+            // Vuelto = TotalAbonado - TotalAPagar, sin pasar del efectivo; los otros importes no pueden superar el Total a Pagar
+            decimal efectivo = Importes.Where(i => i.IdTipoPago == 1).Sum(i => i.Monto);
+            Vuelto = Math.Min(TotalAbonado - TotalAPagar, efectivo);
+            if (TotalAbonado - efectivo > TotalAPagar)
+                OutText.text = "Los importes no pueden superar el Total a Pagar (sin efectivo).";
         }
     }
     else
@@ -371,6 +374,11 @@ public void CalcularTotales()
         if (TotalAbonado < totalDocumento)
         {
             warning += " El efectivo ingresado es menor al total requerido,";
+            valido = false;
+        }
+        else if (TotalAbonado - Importes.Where(i => i.IdTipoPago == 1).Sum(i => i.Monto) > totalDocumento)
+        {
+            warning += " Los importes sin efectivo no pueden superar el Total a Pagar,";
             valido = false;
         }
         else

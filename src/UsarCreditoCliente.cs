@@ -39,7 +39,7 @@ public class UsarCreditoCliente : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -73,7 +73,7 @@ public class UsarCreditoCliente : MonoBehaviour
         }
         if (Monto != "")
         {
-            CupoAUtilizar.Monto = decimal.Parse(Monto);
+            CupoAUtilizar.Monto = decimal.TryParse(Monto, out decimal valor) ? valor : 0;
         }
         else
         {

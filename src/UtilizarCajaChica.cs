@@ -45,7 +45,7 @@ public class UtilizarCajaChica : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -71,7 +71,7 @@ public class UtilizarCajaChica : MonoBehaviour
         }
         if (Monto != "")
         {
-            Abono.Monto = decimal.Parse(Monto);
+            Abono.Monto = decimal.TryParse(Monto, out decimal valor) ? valor : 0;
         }
         else
         {

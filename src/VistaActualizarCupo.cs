@@ -63,9 +63,9 @@ public class VistaActualizarCupo : MonoBehaviour
             warning = warning + " Debe ingresar el motivo del cambio en el cupo,";
             isValid = false;
         }
-        if (Monto != "")
+        if (decimal.TryParse(Monto, out decimal valor))
         {
-            NuevoCupo.Monto = decimal.Parse(Monto);
+            NuevoCupo.Monto = valor;
         }
         else
         {

@@ -184,9 +184,9 @@ public class DocumentosYTallerTests : Prueba
 
         (lista.IdListaItem, lista.Items) = (guardada.IdListaItem, lista.Items.Skip(1).ToList());
         Api("CrearOModificarListaItem", lista);
-        Tiene(Api("ObtenerListaPorId", guardada.IdListaItem), "evento: ListaRecibida");
+        Tiene(Api("ObtenerListaPorId", guardada.IdListaItem), "evento: ListaRecibida", "evento: OffCargaScreen");
         Assert.Equal(new[] { ("Discos", 2, 60000m) }, Dm.listaConsultada.Items.Select(i => (i.Descripcion, i.Cantidad, i.ValorTotal)));
-        Tiene(Api("ObtenerListaPorId", 999999), "modal: Error: El objetoGenerico no es un JSONObject.");
+        Tiene(Api("ObtenerListaPorId", 999999), "modal: Error: El objetoGenerico no es un JSONObject.", "evento: OffCargaScreen");
         Assert.Null(Dm.listaConsultada);
     }
 

@@ -128,10 +128,10 @@ public class LlamadasTests : Prueba
     {
         Tiene(Api("AltaClienteParticular", new ClienteParticular
         { id_rut = "13131313-3", nombre = "Elena Particular", fecha_nacimiento = "1979-11-02", direccion = "Prat 10", comuna = "Centro", ciudad = "Talca", telefono_principal = "987654321", email = "elena@correo.cl" }),
-            "evento: AltaClientesExitosa");
+            "evento: AltaClientesExitosa", "evento: OffCargaScreen");
         Tiene(Api("AltaClienteEmpresa", new ClienteEmpresa
         { id_rut = "77777777-7", razon_social = "Transportes Ruta Ltda.", giro = "Transporte de carga", direccion = "Ruta 5 km 20", comuna = "Maipú", ciudad = "Santiago", email = "ruta@empresa.cl" }),
-            "evento: AltaClientesExitosa");
+            "evento: AltaClientesExitosa", "evento: OffCargaScreen");
         Tiene(Api("ListarClientes"), "evento: ListaClientesRecibida");
         Assert.Contains(Dm.clientes, c => c.id_rut == "13131313-3" && c.nombre == "Elena Particular");
         Assert.Contains(Dm.clientes, c => c.id_rut == "77777777-7" && c.nombre == "Transportes Ruta Ltda.");

@@ -234,8 +234,12 @@ public class PantallasTests : Prueba
         Assert.Equal(17000m, Total());
         Api("ValidarAdministrador", Entorno.Login(Entorno.RutAdmin), 2);
         Assert.Equal(15500m, Total());
-        Tiene(R("clic AplicarDescuentoSucursal.QuitarDescuento\ncerrar AplicarDescuentoSucursal"), "modal: Descuentos Removidos.");
+        Tiene(R("clic AplicarDescuentoSucursal.QuitarDescuento"), "modal: Descuentos Removidos.");
         Assert.Equal(20000m, Total());
+
+        Dm.descuentosSucursal.AddRange(Enumerable.Range(3, 10).Select(i => new Descuento { Id = i, NombreDescuento = "Descuento " + i, PorcentajeDescuento = 1, Estado = true }));
+        var pagina2 = R("clic AplicarDescuentoSucursal.ActualizarListaDescuentos\nclic AplicarDescuentoSucursal.SiguientePagina\nver AplicarDescuentoSucursal.ColumnTransform\ncerrar AplicarDescuentoSucursal");
+        Assert.Equal(new[] { "1: 11\tDescuento 11", "2: 12\tDescuento 12" }, pagina2.Select(l => string.Join("\t", l.Split('\t').Take(2))));
     }
 
     [Fact]

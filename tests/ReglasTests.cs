@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -10,31 +12,58 @@ public class ReglasTests : Prueba
     public ReglasTests(Entorno e) : base(e) { }
 
     [Fact]
-    public void Validaciones_MontosVaciosOEnCeroYMensajesJuntos()
+    public void Validaciones_MontosVaciosEnCeroOQueNoSonNumerosYMensajesJuntos()
     {
         Dm.CajaChicaSaldo = new CajaChicaSaldoViewModel { Cupo = 10000, CupoUtilizado = 4000, Disponible = 6000 };
         Dm.CreditoClienteConsultado = new CreditoCliente { Cupo = 10000, CupoUtilizado = 4000 };
         const string Revisar = "modal: Revisar los siguientes valores : ";
 
         R("abrir AbonoCajaChica");
-        Tiene(R("clic AbonoCajaChica.Abonar"), Revisar + " Debe ingresar el comprobante y medio de pago,El monto del cupo no es valido,El monto del cupo no es válido,.");
-        Tiene(R("escribir AbonoCajaChica.Comentario_field Vale 3\nescribir AbonoCajaChica.Abono_field 0\nclic AbonoCajaChica.AbonarConEfectivoDelDia\ncerrar AbonoCajaChica"),
-            Revisar + "El monto debe ser mayor que cero,.");
-        Tiene(R("abrir UtilizarCajaChica\nescribir UtilizarCajaChica.Comentario_field Vale 4\nescribir UtilizarCajaChica.Abono_field 0\nclic UtilizarCajaChica.Retiro\ncerrar UtilizarCajaChica"),
-            Revisar + "El monto debe ser mayor que cero,.");
-        Tiene(R("abrir ActualizarCupoCajaChica\nclic ActualizarCupoCajaChica.ActualizarCupo\ncerrar ActualizarCupoCajaChica"),
-            Revisar + " Debe ingresar el motivo del cambio en el cupo,El monto del cupo no es valido.");
-        Tiene(R("abrir AbonoCreditoCliente\nescribir AbonoCreditoCliente.Comentario_field Abono\nescribir AbonoCreditoCliente.Abono_field -5\nclic AbonoCreditoCliente.Abonar\ncerrar AbonoCreditoCliente"),
-            Revisar + "El monto debe ser mayor que cero,.");
+        Tiene(R("clic AbonoCajaChica.Abonar"), Revisar + " Debe ingresar el comprobante y medio de pago,El monto del cupo no es valido,El monto del cupo no es válido.");
+        Tiene(R("escribir AbonoCajaChica.Comentario_field Vale 3\nescribir AbonoCajaChica.Abono_field 0\nclic AbonoCajaChica.AbonarConEfectivoDelDia"),
+            Revisar + "El monto debe ser mayor que cero.");
+        Tiene(R("escribir AbonoCajaChica.Abono_field diez\nclic AbonoCajaChica.Abonar"), Revisar + "El monto del cupo no es válido.");
+        Tiene(R("clic AbonoCajaChica.AbonarConEfectivoDelDia\ncerrar AbonoCajaChica"), Revisar + "El monto del cupo no es válido.");
+        R("abrir UtilizarCajaChica\nescribir UtilizarCajaChica.Comentario_field Vale 4");
+        Tiene(R("escribir UtilizarCajaChica.Abono_field 0\nclic UtilizarCajaChica.Retiro"), Revisar + "El monto debe ser mayor que cero.");
+        Tiene(R("escribir UtilizarCajaChica.Abono_field diez\nclic UtilizarCajaChica.Retiro\ncerrar UtilizarCajaChica"), Revisar + "El monto no es válido.");
+        R("abrir ActualizarCupoCajaChica");
+        Tiene(R("clic ActualizarCupoCajaChica.ActualizarCupo"), Revisar + " Debe ingresar el motivo del cambio en el cupo,El monto del cupo no es valido.");
+        Tiene(R("escribir ActualizarCupoCajaChica.Comentario_field Motivo\nescribir ActualizarCupoCajaChica.NuevoCupo_field diez\nclic ActualizarCupoCajaChica.ActualizarCupo"), Revisar + "El monto del cupo no es valido.");
+        Tiene(R("escribir ActualizarCupoCajaChica.NuevoCupo_field -5\nclic ActualizarCupoCajaChica.ActualizarCupo\ncerrar ActualizarCupoCajaChica"), Revisar + "El monto del cupo no es valido.");
+        R("abrir AbonoCreditoCliente\nescribir AbonoCreditoCliente.Comentario_field Abono");
+        Tiene(R("escribir AbonoCreditoCliente.Abono_field -5\nclic AbonoCreditoCliente.Abonar"), Revisar + "El monto debe ser mayor que cero.");
+        Tiene(R("escribir AbonoCreditoCliente.Abono_field diez\nclic AbonoCreditoCliente.Abonar\ncerrar AbonoCreditoCliente"), Revisar + "El monto del cupo no es válido.");
         R("abrir UsarCreditoCliente");
-        Tiene(R("clic UsarCreditoCliente.UsarCupo"), Revisar + " Debe ingresar el motivo,El monto del cupo no es valido,El monto del cupo no es válido,.");
-        Tiene(R("escribir UsarCreditoCliente.Comentario_field Uso\nescribir UsarCreditoCliente.Monto_field 0\nclic UsarCreditoCliente.UsarCupo\ncerrar UsarCreditoCliente"),
-            Revisar + "El monto a utilizar debe ser mayor que cero,.");
-        Tiene(R("abrir VistaActualizarCupo\nescribir VistaActualizarCupo.Comentario_field Motivo\nclic VistaActualizarCupo.ActualizarCupo\ncerrar VistaActualizarCupo"),
-            Revisar + "El monto del cupo no es valido.");
+        Tiene(R("clic UsarCreditoCliente.UsarCupo"), Revisar + " Debe ingresar el motivo,El monto del cupo no es valido,El monto del cupo no es válido.");
+        Tiene(R("escribir UsarCreditoCliente.Comentario_field Uso\nescribir UsarCreditoCliente.Monto_field 0\nclic UsarCreditoCliente.UsarCupo"),
+            Revisar + "El monto a utilizar debe ser mayor que cero.");
+        Tiene(R("escribir UsarCreditoCliente.Monto_field diez\nclic UsarCreditoCliente.UsarCupo\ncerrar UsarCreditoCliente"), Revisar + "El monto del cupo no es válido.");
+        R("abrir VistaActualizarCupo\nescribir VistaActualizarCupo.Comentario_field Motivo");
+        Tiene(R("clic VistaActualizarCupo.ActualizarCupo"), Revisar + "El monto del cupo no es valido.");
+        Tiene(R("escribir VistaActualizarCupo.NuevoCupo_field diez\nclic VistaActualizarCupo.ActualizarCupo\ncerrar VistaActualizarCupo"), Revisar + "El monto del cupo no es valido.");
 
         Dm.documentoConsultado = null;
         Tiene(R("abrir Anulacion\nclic Anulacion.PopularAnulacion\ncerrar Anulacion"), "modal: Debe contar con credenciales para solicitar anulacion.");
+    }
+
+    [Fact]
+    public void Api_LeeLosMontosConPuntoDecimalAunqueElEquipoUseComa()
+    {
+        var cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-CL");
+        try
+        {
+            int s = SucursalPropia("Sucursal Coma Decimal");
+            Api("ModificarCupoCajaChica", new ModificarCupoCajaChicaRequestVM { IdSucursal = s, NuevoCupo = 1500.5m, Descripcion = "Cupo", IdColaborador = E.IdCajero });
+            Api("ObtenerHistorialCajaChica", s);
+            Assert.Equal(1500.5m, Dm.CajaChicaSaldo.Cupo);
+            Assert.Equal(2500.5m, Credito("21212121-2", "Olga Coma", 2500.5m).Cupo);
+            Api("GuardarCostoOperacional", new GuardarCostoOperacionalViewModel { NombreProveedor = "Agua", TotalConIva = 1190.5m, IdEstadoPago = 1, FechaPago = DateTime.Today, IdSucursal = s });
+            Api("ObtenerCostosOperacionalesPorSucursalYRango", new ObtenerCostosOperacionalesRangoViewModel { IdSucursal = s, FechaInicio = DateTime.Today.AddDays(-1), FechaFin = DateTime.Today });
+            Assert.Equal(1190.5m, Dm.CostosOperacionales.Single().TotalConIva);
+        }
+        finally { CultureInfo.CurrentCulture = cultura; }
     }
 
     [Fact]
@@ -71,7 +100,9 @@ public class ReglasTests : Prueba
         Assert.Equal(new[] { "0", "12.000", "", "inactivo", "Los importes no pueden superar el Total a Pagar (sin efectivo)." }, Totales());
         R("escribir PagoHandler.importesContent.1.Monto 10000");
         Assert.Equal(new[] { "1.900", "10.000", "", "inactivo", "Los importes no puden ser menores que el Total a Pagar." }, Totales());
-        R("escribir PagoHandler.CantidadDolares 2\nescribir PagoHandler.ValorDolar 950.5");
+        R("escribir PagoHandler.CantidadDolares 2\nescribir PagoHandler.ValorDolar 950,5");
+        Assert.Equal("1.901", T("PagoHandler.ConversionDolarAPesos"));
+        R("escribir PagoHandler.ValorDolar 950.5");
         Assert.Equal("1.901", T("PagoHandler.ConversionDolarAPesos"));
         Assert.Equal(new[] { "0", "11.901", "", "inactivo", "Los importes no pueden superar el Total a Pagar (sin efectivo)." }, Totales());
         R("escribir PagoHandler.importesContent.1.Monto 9999");
@@ -79,6 +110,10 @@ public class ReglasTests : Prueba
 
         R("clic PagoHandler.AgregarImporte\nelegir PagoHandler.importesContent.2.TipoPago 1\nescribir PagoHandler.importesContent.2.Monto 1000");
         Assert.Equal(new[] { "0", "12.900", "1.000", "activo", "" }, Totales());
+        R("escribir PagoHandler.importesContent.1.Monto 12000");
+        Assert.Equal(new[] { "0", "14.901", "1.000", "activo", "Los importes no pueden superar el Total a Pagar (sin efectivo)." }, Totales());
+        Tiene(R("clic PagoHandler.RegistrarPago"), "modal: Revisar los siguientes valores :  Los importes sin efectivo no pueden superar el Total a Pagar,Debe ingresar comprobante para el importe (excepto efectivo).");
+        R("escribir PagoHandler.importesContent.1.Monto 9999");
         R("escribir PagoHandler.CantidadDolares -1");
         Assert.Equal("Cantidad inválida", T("PagoHandler.ConversionDolarAPesos"));
         Assert.Equal(new[] { "901", "10.999", "0", "activo", "Los importes en efectivo no pueden ser menores que el Total a Pagar." }, Totales());
