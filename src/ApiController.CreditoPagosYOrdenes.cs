@@ -61,7 +61,7 @@ public partial class ApiController : MonoBehaviour
                 // device's current culture. An empty fecha_baja becomes null instead of throwing.
                 Cliente cliente = new()
                 {
-                    id = (int)jsonResult["objetoGenerico"]["id"], // A veces backend y frontal nos pueden sorprender con la mayuscula y minúscula de los nombres de las keys
+                    id = jsonResult["objetoGenerico"]["id"], // A veces backend y frontal nos pueden sorprender con la mayuscula y minúscula de los nombres de las keys
                     id_rut = jsonResult["objetoGenerico"]["id_rut"],
                     nombre = jsonResult["objetoGenerico"]["nombre"],
                     fecha_alta = DateTime.Parse(jsonResult["objetoGenerico"]["fecha_alta"]),
@@ -70,12 +70,12 @@ public partial class ApiController : MonoBehaviour
                         : DateTime.Parse(jsonResult["objetoGenerico"]["fecha_baja"]),
                     estado = jsonResult["objetoGenerico"]["estado"].AsBool,
                     posee_credito = jsonResult["objetoGenerico"]["posee_credito"].AsBool,
-                    id_credito = (int)jsonResult["objetoGenerico"]["id_credito"],
-                    id_tipoCliente = (int)jsonResult["objetoGenerico"]["id_tipoCliente"],
+                    id_credito = jsonResult["objetoGenerico"]["id_credito"],
+                    id_tipoCliente = jsonResult["objetoGenerico"]["id_tipoCliente"],
                     email = jsonResult["objetoGenerico"]["email"],
                     telefono_principal = jsonResult["objetoGenerico"]["telefono_principal"],
-                    id_direccion = (int)jsonResult["objetoGenerico"]["id_direccion"],
-                    id_contacto = (int)jsonResult["objetoGenerico"]["id_contacto"]
+                    id_direccion = jsonResult["objetoGenerico"]["id_direccion"],
+                    id_contacto = jsonResult["objetoGenerico"]["id_contacto"]
                 };
 
                 DataManager.Instance.clienteConsultado = cliente;

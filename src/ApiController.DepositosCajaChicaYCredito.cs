@@ -28,7 +28,7 @@ public partial class ApiController : MonoBehaviour {
             if (!res["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -39,22 +39,22 @@ public partial class ApiController : MonoBehaviour {
                 var dep = new Deposito
                 {
                     Id = data["id"].AsInt,
-                    Cuenta = (string)(string.IsNullOrEmpty((string)data["cuenta"]) ? data["Cuenta"] : data["cuenta"]),
-                    FechaModificacion = DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_modificacion"]) ? data["FechaModificacion"] : data["fecha_modificacion"])),
-                    FechaIni = (!string.IsNullOrEmpty((string)data["fecha_ini"]) || !string.IsNullOrEmpty((string)data["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ini"]) ? data["FechaIni"] : data["fecha_ini"])) : null,
-                    FechaTer = (!string.IsNullOrEmpty((string)data["fecha_ter"]) || !string.IsNullOrEmpty((string)data["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_ter"]) ? data["FechaTer"] : data["fecha_ter"])) : null,
+                    Cuenta = string.IsNullOrEmpty(data["cuenta"]) ? data["Cuenta"] : data["cuenta"],
+                    FechaModificacion = DateTime.Parse(string.IsNullOrEmpty(data["fecha_modificacion"]) ? data["FechaModificacion"] : data["fecha_modificacion"]),
+                    FechaIni = (!string.IsNullOrEmpty(data["fecha_ini"]) || !string.IsNullOrEmpty(data["FechaIni"])) ? (DateTime?)DateTime.Parse(string.IsNullOrEmpty(data["fecha_ini"]) ? data["FechaIni"] : data["fecha_ini"]) : null,
+                    FechaTer = (!string.IsNullOrEmpty(data["fecha_ter"]) || !string.IsNullOrEmpty(data["FechaTer"])) ? (DateTime?)DateTime.Parse(string.IsNullOrEmpty(data["fecha_ter"]) ? data["FechaTer"] : data["fecha_ter"]) : null,
                     NumeroDocumento = data["numero_documento"].AsInt,
-                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)data["monto"]) ? data["Monto"] : data["monto"]), CultureInfo.InvariantCulture),
+                    Monto = decimal.Parse(string.IsNullOrEmpty(data["monto"]) ? data["Monto"] : data["monto"], CultureInfo.InvariantCulture),
                     IdSucursal = data["id_sucursal"].AsInt,
-                    FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)data["fecha_deposito"]) ? data["FechaDeposito"] : data["fecha_deposito"])),
+                    FechaDeposito = DateTime.Parse(string.IsNullOrEmpty(data["fecha_deposito"]) ? data["FechaDeposito"] : data["fecha_deposito"]),
                 };
             }
 
             RespuestaGuardarDeposito.Raise();
             OffCargaScreen.Raise();
 
-            if (!string.IsNullOrEmpty((string)res["mensaje"]))
-                Modal.Raise((string)res["mensaje"]);
+            if (!string.IsNullOrEmpty(res["mensaje"]))
+                Modal.Raise(res["mensaje"]);
         }
         catch (Exception ex)
         {
@@ -85,7 +85,7 @@ public partial class ApiController : MonoBehaviour {
             if (!res["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -107,14 +107,14 @@ public partial class ApiController : MonoBehaviour {
                 var dep = new Deposito
                 {
                     Id = d["id"].AsInt,
-                    Cuenta = (string)(string.IsNullOrEmpty((string)d["cuenta"]) ? d["Cuenta"] : d["cuenta"]),
-                    FechaModificacion = DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_modificacion"]) ? d["FechaModificacion"] : d["fecha_modificacion"])),
-                    FechaIni = (!string.IsNullOrEmpty((string)d["fecha_ini"]) || !string.IsNullOrEmpty((string)d["FechaIni"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ini"]) ? d["FechaIni"] : d["fecha_ini"])) : null,
-                    FechaTer = (!string.IsNullOrEmpty((string)d["fecha_ter"]) || !string.IsNullOrEmpty((string)d["FechaTer"])) ? (DateTime?)DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_ter"]) ? d["FechaTer"] : d["fecha_ter"])) : null,
+                    Cuenta = string.IsNullOrEmpty(d["cuenta"]) ? d["Cuenta"] : d["cuenta"],
+                    FechaModificacion = DateTime.Parse(string.IsNullOrEmpty(d["fecha_modificacion"]) ? d["FechaModificacion"] : d["fecha_modificacion"]),
+                    FechaIni = (!string.IsNullOrEmpty(d["fecha_ini"]) || !string.IsNullOrEmpty(d["FechaIni"])) ? (DateTime?)DateTime.Parse(string.IsNullOrEmpty(d["fecha_ini"]) ? d["FechaIni"] : d["fecha_ini"]) : null,
+                    FechaTer = (!string.IsNullOrEmpty(d["fecha_ter"]) || !string.IsNullOrEmpty(d["FechaTer"])) ? (DateTime?)DateTime.Parse(string.IsNullOrEmpty(d["fecha_ter"]) ? d["FechaTer"] : d["fecha_ter"]) : null,
                     NumeroDocumento = d["numero_documento"].AsInt,
-                    Monto = decimal.Parse((string)(string.IsNullOrEmpty((string)d["monto"]) ? d["Monto"] : d["monto"]), CultureInfo.InvariantCulture),
+                    Monto = decimal.Parse(string.IsNullOrEmpty(d["monto"]) ? d["Monto"] : d["monto"], CultureInfo.InvariantCulture),
                     IdSucursal = d["id_sucursal"].AsInt,
-                    FechaDeposito = DateTime.Parse((string)(string.IsNullOrEmpty((string)d["fecha_deposito"]) ? d["FechaDeposito"] : d["fecha_deposito"])),
+                    FechaDeposito = DateTime.Parse(string.IsNullOrEmpty(d["fecha_deposito"]) ? d["FechaDeposito"] : d["fecha_deposito"]),
                 };
                 DataManager.Instance.Depositos.Add(dep);
             }
@@ -156,7 +156,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -176,17 +176,17 @@ public partial class ApiController : MonoBehaviour {
                     IdMovimiento = mov["idMovimiento"].AsInt,
                     IdCajaChica = mov["idCajaChica"].AsInt,
                     IdSucursal = mov["idSucursal"].AsInt,
-                    NombreSucursal = (string)mov["nombreSucursal"],
+                    NombreSucursal = mov["nombreSucursal"],
                     IdTipoMovimiento = mov["idTipoMovimiento"].AsInt,
-                    TipoMovimiento = (string)mov["tipoMovimiento"],
-                    Monto = decimal.Parse((string)mov["monto"], CultureInfo.InvariantCulture),
-                    Descripcion = (string)mov["descripcion"],
-                    FechaMovimiento = DateTime.Parse((string)mov["fechaMovimiento"]),
+                    TipoMovimiento = mov["tipoMovimiento"],
+                    Monto = decimal.Parse(mov["monto"], CultureInfo.InvariantCulture),
+                    Descripcion = mov["descripcion"],
+                    FechaMovimiento = DateTime.Parse(mov["fechaMovimiento"]),
                     IdColaborador = mov["idColaborador"].AsInt,
-                    NombreColaborador = (string)mov["nombreColaborador"],
-                    IdRetiro = (string.IsNullOrEmpty((string)mov["idRetiro"])) ? (int?)null : mov["idRetiro"].AsInt,
-                    CupoAnterior = (string.IsNullOrEmpty((string)mov["cupoAnterior"])) ? (decimal?)null : decimal.Parse((string)mov["cupoAnterior"], CultureInfo.InvariantCulture),
-                    CupoNuevo = (string.IsNullOrEmpty((string)mov["cupoNuevo"])) ? (decimal?)null : decimal.Parse((string)mov["cupoNuevo"], CultureInfo.InvariantCulture),
+                    NombreColaborador = mov["nombreColaborador"],
+                    IdRetiro = (string.IsNullOrEmpty(mov["idRetiro"])) ? (int?)null : mov["idRetiro"].AsInt,
+                    CupoAnterior = (string.IsNullOrEmpty(mov["cupoAnterior"])) ? (decimal?)null : decimal.Parse(mov["cupoAnterior"], CultureInfo.InvariantCulture),
+                    CupoNuevo = (string.IsNullOrEmpty(mov["cupoNuevo"])) ? (decimal?)null : decimal.Parse(mov["cupoNuevo"], CultureInfo.InvariantCulture),
                 };
                 DataManager.Instance.CajaChicaMovimientos.Add(cm);
             }
@@ -196,9 +196,9 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
-                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
+                    Cupo = decimal.Parse(saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse(saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse(saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
@@ -226,7 +226,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -236,15 +236,15 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
-                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
+                    Cupo = decimal.Parse(saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse(saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse(saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
             RespuestaRegistrarMovimientoCajaChica.Raise();
             OffCargaScreen.Raise();
-            Modal.Raise((string)res["mensaje"]);
+            Modal.Raise(res["mensaje"]);
         } catch (Exception e) {
             Debug.Log("Error al registrar movimiento caja chica: " + e);
             OffCargaScreen.Raise();
@@ -267,7 +267,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -277,15 +277,15 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = saldoData["idCajaChica"].AsInt,
                     IdSucursal = saldoData["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)saldoData["cupo"], CultureInfo.InvariantCulture),
-                    CupoUtilizado = decimal.Parse((string)saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
-                    Disponible = decimal.Parse((string)saldoData["disponible"], CultureInfo.InvariantCulture),
+                    Cupo = decimal.Parse(saldoData["cupo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse(saldoData["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse(saldoData["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
             RespuestaRetiroConReposicionCajaChica.Raise();
             OffCargaScreen.Raise();
-            Modal.Raise((string)res["mensaje"]);
+            Modal.Raise(res["mensaje"]);
         } catch (Exception e) {
             Debug.Log("Error en RetiroConReposicionCajaChica: " + e);
             OffCargaScreen.Raise();
@@ -309,7 +309,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -319,15 +319,15 @@ public partial class ApiController : MonoBehaviour {
                 DataManager.Instance.CajaChicaSaldo = new CajaChicaSaldoViewModel {
                     IdCajaChica = data["idCajaChica"].AsInt,
                     IdSucursal = data["idSucursal"].AsInt,
-                    Cupo = decimal.Parse((string)data["cupoNuevo"], CultureInfo.InvariantCulture),
-                    CupoUtilizado = decimal.Parse((string)data["cupoUtilizado"], CultureInfo.InvariantCulture),
-                    Disponible = decimal.Parse((string)data["disponible"], CultureInfo.InvariantCulture),
+                    Cupo = decimal.Parse(data["cupoNuevo"], CultureInfo.InvariantCulture),
+                    CupoUtilizado = decimal.Parse(data["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    Disponible = decimal.Parse(data["disponible"], CultureInfo.InvariantCulture),
                 };
             }
 
             RespuestaModificarCupoCajaChica.Raise();
             OffCargaScreen.Raise();
-            Modal.Raise((string)res["mensaje"]);
+            Modal.Raise(res["mensaje"]);
         } catch (Exception e) {
             Debug.Log("Error en ModificarCupoCajaChica: " + e);
             OffCargaScreen.Raise();
@@ -358,7 +358,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -369,17 +369,17 @@ public partial class ApiController : MonoBehaviour {
                 var data = kvp.Value;
                 HistorialCreditoResult cred = new HistorialCreditoResult {
                     Id = data["id"].AsInt,
-                    Fecha = DateTime.Parse((string)data["fecha"]),
-                    Monto = decimal.Parse((string)data["monto"], CultureInfo.InvariantCulture),
-                    IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
-                    Comentario = (string)data["comentario"],
+                    Fecha = DateTime.Parse(data["fecha"]),
+                    Monto = decimal.Parse(data["monto"], CultureInfo.InvariantCulture),
+                    IdDocumento = string.IsNullOrEmpty(data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
+                    Comentario = data["comentario"],
                     IdCredito = data["idCredito"].AsInt,
                     IdSucursal = data["idSucursal"].AsInt,
-                    SucursalNombre = (string)data["nombreSucursal"],
+                    SucursalNombre = data["nombreSucursal"],
                     IdCajero = data["idCajero"].AsInt,
-                    CajeroNombre = (string)data["nombreCajero"],
-                    RutCliente = (string)data["rutCliente"],
-                    NombreCliente = (string)data["nombreCliente"],
+                    CajeroNombre = data["nombreCajero"],
+                    RutCliente = data["rutCliente"],
+                    NombreCliente = data["nombreCliente"],
                 };
                 DataManager.Instance.AbonosCredito.Add(cred);
             }
@@ -413,7 +413,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -424,17 +424,17 @@ public partial class ApiController : MonoBehaviour {
                 var data = kvp.Value;
                 HistorialCreditoResult cred = new HistorialCreditoResult {
                     Id = data["id"].AsInt,
-                    Fecha = DateTime.Parse((string)data["fecha"]),
-                    Monto = decimal.Parse((string)data["monto"], CultureInfo.InvariantCulture),
-                    IdDocumento = string.IsNullOrEmpty((string)data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
-                    Comentario = (string)data["comentario"],
+                    Fecha = DateTime.Parse(data["fecha"]),
+                    Monto = decimal.Parse(data["monto"], CultureInfo.InvariantCulture),
+                    IdDocumento = string.IsNullOrEmpty(data["idDocumento"]) ? (int?)null : data["idDocumento"].AsInt,
+                    Comentario = data["comentario"],
                     IdCredito = data["idCredito"].AsInt,
                     IdSucursal = data["idSucursal"].AsInt,
-                    SucursalNombre = (string)data["nombreSucursal"],
+                    SucursalNombre = data["nombreSucursal"],
                     IdCajero = data["idCajero"].AsInt,
-                    CajeroNombre = (string)data["nombreCajero"],
-                    RutCliente = (string)data["rutCliente"],
-                    NombreCliente = (string)data["nombreCliente"],
+                    CajeroNombre = data["nombreCajero"],
+                    RutCliente = data["rutCliente"],
+                    NombreCliente = data["nombreCliente"],
                 };
                 DataManager.Instance.AbonosCredito.Add(cred);
             }
@@ -463,13 +463,13 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
 
             OffCargaScreen.Raise();
-            Modal.Raise((string)res["mensaje"]);
+            Modal.Raise(res["mensaje"]);
             RespuestaAbonarCupoCredito.Raise();
         } catch(Exception e) {
             Debug.Log("Error al abonar cupo: " + e);
@@ -498,7 +498,7 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
@@ -509,17 +509,17 @@ public partial class ApiController : MonoBehaviour {
                 var data = kvp.Value;
                 ClienteDeudorCreditoViewModel clienteDeudor = new ClienteDeudorCreditoViewModel {
                     idCliente = data["idCliente"].AsInt,
-                    rutCliente = (string)data["rutCliente"],
-                    nombreCliente = (string)data["nombreCliente"],
+                    rutCliente = data["rutCliente"],
+                    nombreCliente = data["nombreCliente"],
                     idCredito = data["idCredito"].AsInt,
-                    cupoUtilizado = decimal.Parse((string)data["cupoUtilizado"], CultureInfo.InvariantCulture),
-                    fechaUltimoUso = DateTime.Parse((string)data["fechaUltimoUso"]),
-                    montoUltimoUso = decimal.Parse((string)data["montoUltimoUso"], CultureInfo.InvariantCulture),
+                    cupoUtilizado = decimal.Parse(data["cupoUtilizado"], CultureInfo.InvariantCulture),
+                    fechaUltimoUso = DateTime.Parse(data["fechaUltimoUso"]),
+                    montoUltimoUso = decimal.Parse(data["montoUltimoUso"], CultureInfo.InvariantCulture),
                     idDocumento = data["idDocumento"].AsInt,
                     idCajero = data["idCajero"].AsInt,
-                    nombreCajero = (string)data["nombreCajero"],
+                    nombreCajero = data["nombreCajero"],
                     idSucursal = data["idSucursal"].AsInt,
-                    nombreSucursal = (string)data["nombreSucursal"],
+                    nombreSucursal = data["nombreSucursal"],
                     diasDesdeUltimoUso = data["diasDesdeUltimoUso"].AsInt
                 };
                 DataManager.Instance.ClientesConDeuda.Add(clienteDeudor);
@@ -551,13 +551,13 @@ public partial class ApiController : MonoBehaviour {
             SimpleJSON.JSONObject res = (SimpleJSON.JSONObject)JSON.Parse(response);
             if (!res["success"].AsBool) {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)res["error"]);
+                Modal.Raise(res["error"]);
                 request.Dispose();
                 yield break;
             }
 
             OffCargaScreen.Raise();
-            Modal.Raise((string)res["mensaje"]);
+            Modal.Raise(res["mensaje"]);
             RespuestaActualizarCupoCredito.Raise();
         } catch (Exception e) {
             Debug.Log("Error al procesar respuesta cupo crédito: " + e);

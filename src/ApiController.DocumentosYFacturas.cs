@@ -38,7 +38,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)jsonResponse["error"]);
+                Modal.Raise(jsonResponse["error"]);
                 // yield break inside the try still runs the finally block, so the loading screen
                 // is hidden and the request is disposed. The documentos list is left as it was.
                 yield break;
@@ -106,11 +106,11 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
             }
             else
             {
-                Modal.Raise((string)jsonResponse["mensaje"]);
+                Modal.Raise(jsonResponse["mensaje"]);
                 StockDocumentoActualizadoConExito.Raise();
             }
 
@@ -159,7 +159,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
             }
             else
             {
@@ -213,7 +213,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
             }
             else
             {
@@ -243,7 +243,7 @@ public partial class ApiController : MonoBehaviour
 
     /// <summary>
     /// Builds a Documento, with its ListaItem and items, from one server node. Integer fields read
-    /// through AsInt. String fields are cast straight from the node. Any throw here aborts the
+    /// through AsInt. String fields are read straight from the node. Any throw here aborts the
     /// whole calling response, not just this document.
     /// </summary>
     private Documento ConvertirJSONADocumento(SimpleJSON.JSONNode documentoNode)
@@ -252,45 +252,45 @@ public partial class ApiController : MonoBehaviour
         {
             Id = documentoNode["id"].AsInt,
             NumeroDocumento = documentoNode["numeroDocumento"].AsInt,
-            RutEmisor = (string)documentoNode["rutEmisor"],
-            NombreEmisor = (string)documentoNode["nombreEmisor"],
-            RutReceptor = (string)documentoNode["rutReceptor"],
-            NombreReceptor = (string)documentoNode["nombreReceptor"],
-            GiroEmisor = (string)documentoNode["giroEmisor"],
-            GiroReceptor = (string)documentoNode["giroReceptor"],
-            ComunaEmisor = (string)documentoNode["comunaEmisor"],
-            ComunaReceptor = (string)documentoNode["comunaReceptor"],
-            CiudadEmisor = (string)documentoNode["ciudadEmisor"],
-            CiudadReceptor = (string)documentoNode["ciudadReceptor"],
-            DireccionEmisor = (string)documentoNode["direccionEmisor"],
-            DireccionReceptor = (string)documentoNode["direccionReceptor"],
-            EmailEmisor = (string)documentoNode["emailEmisor"],
-            EmailReceptor = (string)documentoNode["emailReceptor"],
-            TelefonoEmisor = (string)documentoNode["telefonoEmisor"],
-            TelefonoReceptor = (string)documentoNode["telefonoReceptor"],
+            RutEmisor = documentoNode["rutEmisor"],
+            NombreEmisor = documentoNode["nombreEmisor"],
+            RutReceptor = documentoNode["rutReceptor"],
+            NombreReceptor = documentoNode["nombreReceptor"],
+            GiroEmisor = documentoNode["giroEmisor"],
+            GiroReceptor = documentoNode["giroReceptor"],
+            ComunaEmisor = documentoNode["comunaEmisor"],
+            ComunaReceptor = documentoNode["comunaReceptor"],
+            CiudadEmisor = documentoNode["ciudadEmisor"],
+            CiudadReceptor = documentoNode["ciudadReceptor"],
+            DireccionEmisor = documentoNode["direccionEmisor"],
+            DireccionReceptor = documentoNode["direccionReceptor"],
+            EmailEmisor = documentoNode["emailEmisor"],
+            EmailReceptor = documentoNode["emailReceptor"],
+            TelefonoEmisor = documentoNode["telefonoEmisor"],
+            TelefonoReceptor = documentoNode["telefonoReceptor"],
             IdVendedor = documentoNode["idVendedor"].AsInt,
-            NombreVendedor = (string)documentoNode["nombreVendedor"],
-            Comentarios = (string)documentoNode["comentarios"]
+            NombreVendedor = documentoNode["nombreVendedor"],
+            Comentarios = documentoNode["comentarios"]
         };
 
         // Amounts are parsed with the invariant culture, so "1,234.50" gives 1234.50 on any device
         // locale. NumberStyles.Any also accepts a sign, thousands separators and an exponent. When
         // TryParse fails, the out value is 0, so a missing or malformed amount becomes 0 rather
         // than an error.
-        decimal.TryParse((string)documentoNode["totalDescuentos"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalDesc);
+        decimal.TryParse(documentoNode["totalDescuentos"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalDesc);
         documento.TotalDescuentos = totalDesc;
-        decimal.TryParse((string)documentoNode["neto"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal netoDesc);
+        decimal.TryParse(documentoNode["neto"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal netoDesc);
         documento.Neto = netoDesc;
-        decimal.TryParse((string)documentoNode["iva"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ivaDesc);
+        decimal.TryParse(documentoNode["iva"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ivaDesc);
         documento.Iva = ivaDesc;
-        decimal.TryParse((string)documentoNode["total"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalValor);
+        decimal.TryParse(documentoNode["total"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalValor);
         documento.Total = totalValor;
         // DateTime.Parse uses the device's current culture and throws when the value is absent or
         // unparsable. The document is then rejected through the caller's catch.
-        documento.FechaEmision = DateTime.Parse((string)documentoNode["fechaEmision"]);
+        documento.FechaEmision = DateTime.Parse(documentoNode["fechaEmision"]);
         // In SimpleJSON a missing key or a JSON null compares equal to null, so either case leaves
         // FechaVencimiento null instead of reaching DateTime.Parse.
-        documento.FechaVencimiento = documentoNode["fechaVencimiento"] != null ? DateTime.Parse((string)documentoNode["fechaVencimiento"]) : (DateTime?)null;
+        documento.FechaVencimiento = documentoNode["fechaVencimiento"] != null ? DateTime.Parse(documentoNode["fechaVencimiento"]) : (DateTime?)null;
         documento.IdListaItem = documentoNode["idListaItem"].AsInt;
         documento.IdTipoDocumento = documentoNode["idTipoDocumento"].AsInt;
         documento.IdSucursal = documentoNode["idSucursal"].AsInt;
@@ -305,11 +305,11 @@ public partial class ApiController : MonoBehaviour
         var listaItem = new ListaItem
         {
             IdListaItem = documentoNode["listaItem"]["idListaItem"].AsInt,
-            Comentario = (string)documentoNode["listaItem"]["comentario"],
-            FechaModificacion = DateTime.Parse((string)documentoNode["listaItem"]["fechaModificacion"]),
+            Comentario = documentoNode["listaItem"]["comentario"],
+            FechaModificacion = DateTime.Parse(documentoNode["listaItem"]["fechaModificacion"]),
             IdSucursal = documentoNode["listaItem"]["idSucursal"].AsInt,
             Estado = documentoNode["listaItem"]["estado"].AsBool,
-            Version = Convert.FromBase64String((string)documentoNode["listaItem"]["version"]),
+            Version = Convert.FromBase64String(documentoNode["listaItem"]["version"]),
             Items = new List<Item>()
         };
 
@@ -326,13 +326,13 @@ public partial class ApiController : MonoBehaviour
                 Id = itemNode["id"].AsInt,
                 IdTipoItem = itemNode["idTipoItem"].AsInt,
                 Codigo = itemNode["codigo"].AsInt,
-                CodigoInterno = (string)itemNode["codigoInterno"],
-                Descripcion = (string)itemNode["descripcion"],
+                CodigoInterno = itemNode["codigoInterno"],
+                Descripcion = itemNode["descripcion"],
                 Cantidad = itemNode["cantidad"].AsInt,
-                PrecioUnitario = decimal.TryParse((string)itemNode["precioUnitario"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal precioUnitario) ? precioUnitario : 0,
-                DescuentoUnitario = decimal.TryParse((string)itemNode["descuentoUnitario"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal descuentoUnitario) ? descuentoUnitario : 0,
-                ValorTotal = decimal.TryParse((string)itemNode["valorTotal"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal valorTotal) ? valorTotal : 0,
-                DescuentoTotal = decimal.TryParse((string)itemNode["descuentoTotal"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal descuentoTotal) ? descuentoTotal : 0,
+                PrecioUnitario = decimal.TryParse(itemNode["precioUnitario"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal precioUnitario) ? precioUnitario : 0,
+                DescuentoUnitario = decimal.TryParse(itemNode["descuentoUnitario"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal descuentoUnitario) ? descuentoUnitario : 0,
+                ValorTotal = decimal.TryParse(itemNode["valorTotal"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal valorTotal) ? valorTotal : 0,
+                DescuentoTotal = decimal.TryParse(itemNode["descuentoTotal"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal descuentoTotal) ? descuentoTotal : 0,
                 Estado = itemNode["estado"].AsBool,
                 IdUbicacionStock = itemNode["idUbicacionStock"].AsInt,
                 DescuentoPorcentaje = itemNode["descuentoPorcentaje"].AsFloat
@@ -370,7 +370,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -418,7 +418,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -495,7 +495,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -544,11 +544,11 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)jsonResponse["error"]);
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
-            Modal.Raise((string)jsonResponse["mensaje"]);
+            Modal.Raise(jsonResponse["mensaje"]);
         }
         catch (Exception e)
         {
@@ -592,7 +592,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)jsonResponse["error"]);
+                Modal.Raise(jsonResponse["error"]);
             }
             else
             {
@@ -634,15 +634,15 @@ public partial class ApiController : MonoBehaviour
         var item = new ItemVendidoViewModel
         {
             Codigo = itemNode["codigo"] != null && itemNode["codigo"] != "" ? itemNode["codigo"].AsInt : (int?)null,
-            CodigoInterno = (string)itemNode["codigoInterno"],
-            CodigoProveedor = (string)itemNode["codigoProveedor"],
+            CodigoInterno = itemNode["codigoInterno"],
+            CodigoProveedor = itemNode["codigoProveedor"],
             Cantidad = itemNode["cantidad"].AsInt,
             DescuentoTotal = (itemNode["descuentoTotal"] != null && itemNode["descuentoTotal"] != "") ?
                 itemNode["descuentoTotal"].AsDecimal : (decimal?)null,
             ValorTotal = itemNode["valorTotal"].AsDecimal,
             TipoItem = itemNode["tipoItem"].AsInt,
             Categoria = (itemNode["categoria"] != null && itemNode["categoria"] != "") ? itemNode["categoria"].AsInt : (int?)null,
-            Fecha = DateTime.Parse((string)itemNode["fecha"]),
+            Fecha = DateTime.Parse(itemNode["fecha"]),
             IdDocumento = itemNode["idDocumento"].AsInt,
         };
 
@@ -671,7 +671,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)jsonResponse["error"]);
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -682,7 +682,7 @@ public partial class ApiController : MonoBehaviour
             DataManager.Instance.documentoConsultado = documento;
             DataManager.Instance.documentoParaImpresion = documento;
 
-            Modal.Raise((string)jsonResponse["mensaje"]);
+            Modal.Raise(jsonResponse["mensaje"]);
             FacturaCompraAltaExitosa.Raise();
         }
         catch (Exception e)
@@ -726,11 +726,11 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
-            Modal.Raise((string)jsonResponse["mensaje"]);
+            Modal.Raise(jsonResponse["mensaje"]);
             StockDocumentoActualizadoConExito.Raise();
         }
         catch (Exception e)
@@ -773,7 +773,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
             // factrurasIngresadas is shared by the Tipo7, Tipo8, product-by-branch and
@@ -826,7 +826,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -879,7 +879,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 
@@ -936,7 +936,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)(jsonResponse["error"]));
+                Modal.Raise(jsonResponse["error"]);
                 yield break;
             }
 

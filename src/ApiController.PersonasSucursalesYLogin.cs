@@ -26,12 +26,12 @@ public partial class ApiController : MonoBehaviour
             if (!googleSearch["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
             }
             else
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)googleSearch["mensaje"]);
+                Modal.Raise(googleSearch["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
         }
@@ -88,7 +88,7 @@ public partial class ApiController : MonoBehaviour
             if (!googleSearch["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                RespuestaConsultaCliente.Raise((string)googleSearch["error"]);
+                RespuestaConsultaCliente.Raise(googleSearch["error"]);
             }
             else
             {
@@ -98,22 +98,22 @@ public partial class ApiController : MonoBehaviour
                     // reported by the inner catch and leaves ParticularConsultado null.
                     DatosParticular datos = new DatosParticular()
                     {
-                        id_rut = (string)googleSearch["objetoGenerico"]["id_rut"],
-                        nombre = (string)googleSearch["objetoGenerico"]["nombre"],
-                        fecha_nacimiento = (string)googleSearch["objetoGenerico"]["fecha_nacimiento"],
-                        direccion = (string)googleSearch["objetoGenerico"]["direccion"],
-                        comuna = (string)googleSearch["objetoGenerico"]["comuna"],
-                        ciudad = (string)googleSearch["objetoGenerico"]["ciudad"],
-                        telefono_principal = (string)googleSearch["objetoGenerico"]["telefono_principal"],
-                        telefono_secundario = (string)googleSearch["objetoGenerico"]["telefono_secundario"],
-                        email = (string)googleSearch["objetoGenerico"]["email"]
+                        id_rut = googleSearch["objetoGenerico"]["id_rut"],
+                        nombre = googleSearch["objetoGenerico"]["nombre"],
+                        fecha_nacimiento = googleSearch["objetoGenerico"]["fecha_nacimiento"],
+                        direccion = googleSearch["objetoGenerico"]["direccion"],
+                        comuna = googleSearch["objetoGenerico"]["comuna"],
+                        ciudad = googleSearch["objetoGenerico"]["ciudad"],
+                        telefono_principal = googleSearch["objetoGenerico"]["telefono_principal"],
+                        telefono_secundario = googleSearch["objetoGenerico"]["telefono_secundario"],
+                        email = googleSearch["objetoGenerico"]["email"]
                     };
 
                     // The data is stored before the events are raised so handlers of
                     // RespuestaDatosPersona can read it.
                     DataManager.ParticularConsultado = datos;
                     OffCargaScreen.Raise();
-                    RespuestaConsultaCliente.Raise((string)googleSearch["mensaje"]);
+                    RespuestaConsultaCliente.Raise(googleSearch["mensaje"]);
                     RespuestaDatosPersona.Raise();
 
                 }
@@ -184,20 +184,20 @@ public partial class ApiController : MonoBehaviour
                     // objetoGenerico into DatosParticular.
                     Persona persona = new Persona
                     {
-                        rut_persona = (string)data["rut_persona"],
-                        nombre_completo = (string)data["nombre_completo"],
-                        fecha_nacimiento = (string)data["fecha_nacimiento"],
+                        rut_persona = data["rut_persona"],
+                        nombre_completo = data["nombre_completo"],
+                        fecha_nacimiento = data["fecha_nacimiento"],
                         Direccion = new Direccion
                         {
-                            direccion = (string)data["direccion"]["direccion"],
-                            comuna = (string)data["direccion"]["comuna"],
-                            ciudad = (string)data["direccion"]["ciudad"]
+                            direccion = data["direccion"]["direccion"],
+                            comuna = data["direccion"]["comuna"],
+                            ciudad = data["direccion"]["ciudad"]
                         },
                         Contacto = new Contacto
                         {
-                            telefono_principal = (string)data["contacto"]["telefono_principal"],
-                            telefono_secundario = (string)data["contacto"]["telefono_secundario"],
-                            email = (string)data["contacto"]["email"]
+                            telefono_principal = data["contacto"]["telefono_principal"],
+                            telefono_secundario = data["contacto"]["telefono_secundario"],
+                            email = data["contacto"]["email"]
                         }
                     };
 
@@ -242,7 +242,7 @@ public partial class ApiController : MonoBehaviour
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                RespuestaConsultaCargos.Raise((string)response["error"]);
+                RespuestaConsultaCargos.Raise(response["error"]);
             }
             else
             {
@@ -255,7 +255,7 @@ public partial class ApiController : MonoBehaviour
                         Cargo cargo = new Cargo
                         {
                             id = jsonItem["id"].AsInt,
-                            cargo = (string)jsonItem["cargo"]
+                            cargo = jsonItem["cargo"]
                         };
 
                         // Items are added to Cargos one at a time, so if an element throws partway
@@ -322,7 +322,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!googleSearch["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
                 // On a failure reply this ends the coroutine before RetirosMensualesRecibidos is
                 // raised, but the finally below still runs, so the loading screen is closed and
                 // the request disposed on this path too.
@@ -374,7 +374,7 @@ public partial class ApiController : MonoBehaviour
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)response["error"]);
+                Modal.Raise(response["error"]);
             }
             else
             {
@@ -386,7 +386,7 @@ public partial class ApiController : MonoBehaviour
                         Caja caja = new Caja
                         {
                             Id = jsonItem["id"].AsInt,
-                            NombreCaja = (string)jsonItem["nombreCaja"],
+                            NombreCaja = jsonItem["nombreCaja"],
                             IdSucursal = jsonItem["idSucursal"].AsInt
                         };
 
@@ -439,7 +439,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!jsonResponse["success"].AsBool)
             {
-                Modal.Raise((string)jsonResponse["error"]);
+                Modal.Raise(jsonResponse["error"]);
             }
             else
             {
@@ -478,7 +478,7 @@ public partial class ApiController : MonoBehaviour
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                RespuestaConsultaSucursales.Raise((string)response["error"]);
+                RespuestaConsultaSucursales.Raise(response["error"]);
             }
             else
             {
@@ -493,23 +493,23 @@ public partial class ApiController : MonoBehaviour
                         Sucursal sucursal = new Sucursal
                         {
                             id = jsonItem["id"].AsInt,
-                            Nombre = (string)jsonItem["nombre"],
+                            Nombre = jsonItem["nombre"],
                             Direccion = new Direccion
                             {
-                                direccion = (string)jsonItem["direccion"]["direccion"],
-                                comuna = (string)jsonItem["direccion"]["comuna"],
-                                ciudad = (string)jsonItem["direccion"]["ciudad"]
+                                direccion = jsonItem["direccion"]["direccion"],
+                                comuna = jsonItem["direccion"]["comuna"],
+                                ciudad = jsonItem["direccion"]["ciudad"]
                             },
                             Contacto = new Contacto
                             {
-                                telefono_principal = (string)jsonItem["contacto"]["telefono_principal"],
-                                telefono_secundario = (string)jsonItem["contacto"]["telefono_secundario"],
-                                email = (string)jsonItem["contacto"]["email"]
+                                telefono_principal = jsonItem["contacto"]["telefono_principal"],
+                                telefono_secundario = jsonItem["contacto"]["telefono_secundario"],
+                                email = jsonItem["contacto"]["email"]
                             },
                             Plaza = new Plaza
                             {
                                 Id = jsonItem["plaza"]["id"].AsInt,
-                                NombrePlaza = (string)jsonItem["plaza"]["nombrePlaza"]
+                                NombrePlaza = jsonItem["plaza"]["nombrePlaza"]
                             }
                         };
 
@@ -621,7 +621,7 @@ public partial class ApiController : MonoBehaviour
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise((string)response["error"]);
+                Modal.Raise(response["error"]);
             }
             else
             {
@@ -634,7 +634,7 @@ public partial class ApiController : MonoBehaviour
                         Plaza plaza = new Plaza
                         {
                             Id = jsonItem["id"].AsInt,
-                            NombrePlaza = (string)jsonItem["nombrePlaza"]
+                            NombrePlaza = jsonItem["nombrePlaza"]
                         };
 
                         DataManager.Plazas.Add(plaza);
@@ -687,11 +687,11 @@ public partial class ApiController : MonoBehaviour
 
             if (!googleSearch["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
             }
             else
             {
-                Modal.Raise((string)googleSearch["mensaje"]);
+                Modal.Raise(googleSearch["mensaje"]);
                 PlazaModificacionOAltaExitoso.Raise();
             }
         }
@@ -722,7 +722,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!googleSearch["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
                 yield break;
             }
 
@@ -735,15 +735,15 @@ public partial class ApiController : MonoBehaviour
                 IdCajero = resultadoObj["id_cajero"].AsInt,
                 IdSucursal = resultadoObj["id_sucursal"].AsInt,
                 IdAdministrador = resultadoObj["id_administrador"].AsInt,
-                Comentario = (string)resultadoObj["comentario"],
+                Comentario = resultadoObj["comentario"],
                 Documento = resultadoObj["documento"].AsInt,
-                Fecha = DateTime.Parse((string)resultadoObj["fecha"]),
+                Fecha = DateTime.Parse(resultadoObj["fecha"]),
                 Monto = resultadoObj["monto"].AsDecimal,
-                Receptor = (string)resultadoObj["receptor"],
-                NombreAdministrador = (string)resultadoObj["nombreAdministrador"],
-                NombreCajero = (string)resultadoObj["nombreCajero"],
-                NombreCaja = (string)resultadoObj["nombreCaja"],
-                NombreSucursal = (string)resultadoObj["nombreSucursal"]
+                Receptor = resultadoObj["receptor"],
+                NombreAdministrador = resultadoObj["nombreAdministrador"],
+                NombreCajero = resultadoObj["nombreCajero"],
+                NombreCaja = resultadoObj["nombreCaja"],
+                NombreSucursal = resultadoObj["nombreSucursal"]
             };
 
             DataManager.Instance.retiroIngresado = retiroCreado;
@@ -795,7 +795,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!googleSearch["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
             }
             else
             {
@@ -855,7 +855,7 @@ public partial class ApiController : MonoBehaviour
 
             if (!googleSearch["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["error"]);
+                Modal.Raise(googleSearch["error"]);
                 // As in the per-caja variant, leaving early here still runs the finally, which
                 // closes the loading screen and disposes the request; RetirosMensualesRecibidos is
                 // raised only when conversion succeeds.
@@ -898,15 +898,15 @@ public partial class ApiController : MonoBehaviour
                 IdCajero = jsonItem["idCajero"].AsInt,
                 IdSucursal = jsonItem["idSucursal"].AsInt,
                 IdAdministrador = jsonItem["idAdministrador"].AsInt,
-                Comentario = (string)jsonItem["comentario"],
+                Comentario = jsonItem["comentario"],
                 Documento = jsonItem["documento"].AsInt,
-                Fecha = DateTime.Parse((string)jsonItem["fecha"]),
+                Fecha = DateTime.Parse(jsonItem["fecha"]),
                 Monto = jsonItem["monto"].AsDecimal,
-                Receptor = (string)jsonItem["receptor"],
-                NombreAdministrador = (string)jsonItem["nombreAdministrador"],
-                NombreCajero = (string)jsonItem["nombreCajero"],
-                NombreCaja = (string)jsonItem["nombreCaja"],
-                NombreSucursal = (string)jsonItem["nombreSucursal"]
+                Receptor = jsonItem["receptor"],
+                NombreAdministrador = jsonItem["nombreAdministrador"],
+                NombreCajero = jsonItem["nombreCajero"],
+                NombreCaja = jsonItem["nombreCaja"],
+                NombreSucursal = jsonItem["nombreSucursal"]
             };
             retiros.Add(retiro);
         }
@@ -944,9 +944,9 @@ public partial class ApiController : MonoBehaviour
                 CredencialesColaborador credenciales = new CredencialesColaborador()
                 {
                     id = googleSearch["objetoGenerico"]["id"].AsInt,
-                    nombre = (string)googleSearch["objetoGenerico"]["nombre"],
-                    cargo = (string)googleSearch["objetoGenerico"]["cargo"],
-                    sucursal = (string)googleSearch["objetoGenerico"]["sucursal"],
+                    nombre = googleSearch["objetoGenerico"]["nombre"],
+                    cargo = googleSearch["objetoGenerico"]["cargo"],
+                    sucursal = googleSearch["objetoGenerico"]["sucursal"],
                     id_sucursal = googleSearch["objetoGenerico"]["id_sucursal"].AsInt,
                 };
 
@@ -1025,11 +1025,11 @@ public partial class ApiController : MonoBehaviour
             {
                 CredencialesColaborador credenciales = new CredencialesColaborador()
                 {
-                    Token = (string)googleSearch["objetoGenerico"]["Token"],
+                    Token = googleSearch["objetoGenerico"]["Token"],
                     id = googleSearch["objetoGenerico"]["id"].AsInt,
-                    nombre = (string)googleSearch["objetoGenerico"]["nombre"],
-                    cargo = (string)googleSearch["objetoGenerico"]["cargo"],
-                    sucursal = (string)googleSearch["objetoGenerico"]["sucursal"],
+                    nombre = googleSearch["objetoGenerico"]["nombre"],
+                    cargo = googleSearch["objetoGenerico"]["cargo"],
+                    sucursal = googleSearch["objetoGenerico"]["sucursal"],
                     id_sucursal = googleSearch["objetoGenerico"]["id_sucursal"].AsInt,
                 };
 
