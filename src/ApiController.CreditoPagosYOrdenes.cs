@@ -16,8 +16,7 @@ public partial class ApiController : MonoBehaviour
 
     #region Credito API
     /// <summary>
-    /// Unlike the other calls here, this coroutine has no StartCoroutine wrapper, so the caller
-    /// must start it. On success it stores the client returned by the service and raises
+    /// On success it stores the client returned by the service and raises
     /// RespuestaActualizarEstadoCreditoCliente. On any failure the shared client is left null.
     /// </summary>
     public IEnumerator ActualizarEstadoCreditoClienteAPI(int idCliente, bool poseeCredito, int idCajero, int idSucursal)
@@ -631,8 +630,8 @@ public partial class ApiController : MonoBehaviour
             Anio = anio
         };
 
-        string TRAER_USUARIOS_ENDPOINT = DEFAULT_API + TRAER_IMPORTESDELMES;
-        var totalesRequest = CreateRequestData(TRAER_USUARIOS_ENDPOINT, RequestType.POST, requestBody);
+        string uri = DEFAULT_API + TRAER_IMPORTESDELMES;
+        var totalesRequest = CreateRequestData(uri, RequestType.POST, requestBody);
         yield return totalesRequest.SendWebRequest();
         string response = totalesRequest.downloadHandler.text;
 

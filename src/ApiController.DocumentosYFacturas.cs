@@ -50,10 +50,9 @@ public partial class ApiController : MonoBehaviour
             // documents converted so far and no event is raised.
             DataManager.Instance.documentos.Clear();
 
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.documentos.Add(doc);
             }
 
@@ -166,10 +165,9 @@ public partial class ApiController : MonoBehaviour
                 // documentos is also filled by the by-number, week and per-branch loaders. The
                 // last response to finish replaces the others.
                 DataManager.Instance.documentos.Clear();
-                foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+                foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
                 {
-                    var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                    Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                    Documento doc = ConvertirJSONADocumento(documentoNode);
                     DataManager.Instance.documentos.Add(doc);
                 }
 
@@ -219,10 +217,9 @@ public partial class ApiController : MonoBehaviour
             {
                 // Same shared documentos list as the day and per-branch loaders.
                 DataManager.Instance.documentos.Clear();
-                foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+                foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
                 {
-                    var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                    Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                    Documento doc = ConvertirJSONADocumento(documentoNode);
                     DataManager.Instance.documentos.Add(doc);
                 }
 
@@ -279,10 +276,10 @@ public partial class ApiController : MonoBehaviour
         // than an error.
         decimal.TryParse(documentoNode["totalDescuentos"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalDesc);
         documento.TotalDescuentos = totalDesc;
-        decimal.TryParse(documentoNode["neto"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal netoDesc);
-        documento.Neto = netoDesc;
-        decimal.TryParse(documentoNode["iva"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ivaDesc);
-        documento.Iva = ivaDesc;
+        decimal.TryParse(documentoNode["neto"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal neto);
+        documento.Neto = neto;
+        decimal.TryParse(documentoNode["iva"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal iva);
+        documento.Iva = iva;
         decimal.TryParse(documentoNode["total"], NumberStyles.Any, CultureInfo.InvariantCulture, out decimal totalValor);
         documento.Total = totalValor;
         // DateTime.Parse uses the device's current culture and throws when the value is absent or
@@ -343,21 +340,18 @@ public partial class ApiController : MonoBehaviour
         return documento;
     }
 
-    /// <summary>
-    /// The parameter is a plain branch id despite its name.
-    /// </summary>
-    public void ObtenerDocumentosConListaItems(int idSucursalViewModel)
+    public void ObtenerDocumentosConListaItems(int idSucursal)
     {
-        StartCoroutine(ObtenerDocumentosConListaItemsAPI(idSucursalViewModel));
+        StartCoroutine(ObtenerDocumentosConListaItemsAPI(idSucursal));
     }
 
-    private IEnumerator ObtenerDocumentosConListaItemsAPI(int idSucursalViewModel)
+    private IEnumerator ObtenerDocumentosConListaItemsAPI(int idSucursal)
     {
         string url = DEFAULT_API + GET_DOCUMENTOS;
 
         IdSucursalViewModel viewModel = new IdSucursalViewModel
         {
-            IdSucursal = idSucursalViewModel
+            IdSucursal = idSucursal
         };
 
         UnityWebRequest documentoRequest = CreateRequestData(url, RequestType.POST, viewModel);
@@ -376,10 +370,9 @@ public partial class ApiController : MonoBehaviour
 
             // Same shared documentos list as the day and week loaders.
             DataManager.Instance.documentos.Clear();
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.documentos.Add(doc);
             }
 
@@ -601,8 +594,7 @@ public partial class ApiController : MonoBehaviour
 
                 foreach (var itemNode in jsonResponse["objetoGenerico"].AsArray)
                 {
-                    var jsonItem = (SimpleJSON.JSONNode)itemNode;
-                    var item = ConvertirJSONAItemVendido(jsonItem);
+                    var item = ConvertirJSONAItemVendido(itemNode);
                     DataManager.Instance.itemsVendidos.Add(item);
                 }
 
@@ -780,10 +772,9 @@ public partial class ApiController : MonoBehaviour
             // product-by-area loaders. Whichever response finishes last defines the list, and each
             // loader raises its own event.
             DataManager.Instance.factrurasIngresadas.Clear();
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.factrurasIngresadas.Add(doc);
 
             }
@@ -833,10 +824,9 @@ public partial class ApiController : MonoBehaviour
             // Same shared list as the other invoice loaders, so it replaces their results.
             DataManager.Instance.factrurasIngresadas.Clear();
 
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.factrurasIngresadas.Add(doc);
             }
 
@@ -886,10 +876,9 @@ public partial class ApiController : MonoBehaviour
             // Same shared list as the other invoice loaders, so it replaces their results.
             DataManager.Instance.factrurasIngresadas.Clear();
 
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.factrurasIngresadas.Add(doc);
             }
 
@@ -943,10 +932,9 @@ public partial class ApiController : MonoBehaviour
             // Same shared list as the other invoice loaders, so it replaces their results.
             DataManager.Instance.factrurasIngresadas.Clear();
 
-            foreach (var sucursalNode in jsonResponse["objetoGenerico"].AsArray)
+            foreach (var documentoNode in jsonResponse["objetoGenerico"].AsArray)
             {
-                var jsonDocumento = (SimpleJSON.JSONNode)sucursalNode;
-                Documento doc = ConvertirJSONADocumento(jsonDocumento);
+                Documento doc = ConvertirJSONADocumento(documentoNode);
                 DataManager.Instance.factrurasIngresadas.Add(doc);
             }
 

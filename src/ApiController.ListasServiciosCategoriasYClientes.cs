@@ -21,12 +21,12 @@ public partial class ApiController : MonoBehaviour
     {
         string listasURL = DEFAULT_API + LISTA_ITEMS_POR_SUCURSAL;
 
-        ListaItemPorSucursalViewModel credenciales = new ListaItemPorSucursalViewModel
+        ListaItemPorSucursalViewModel requestData = new ListaItemPorSucursalViewModel
         {
             IdSucursal = idSucursal
         };
 
-        UnityWebRequest listaRequest = CreateRequestData(listasURL, RequestType.POST, credenciales);
+        UnityWebRequest listaRequest = CreateRequestData(listasURL, RequestType.POST, requestData);
 
         yield return listaRequest.SendWebRequest();
         // The text is read without checking request.result. A transport failure shows up only as
@@ -51,9 +51,9 @@ public partial class ApiController : MonoBehaviour
                 // stay.
                 DataManager.Instance.listas.Clear();
 
-                foreach (var sucursal in responseJson["objetoGenerico"].AsArray)
+                foreach (var listaTemp in responseJson["objetoGenerico"].AsArray)
                 {
-                    JSONNode ListaJson = sucursal.Value;
+                    JSONNode ListaJson = listaTemp.Value;
 
                     // DateTime.Parse throws on a missing or unreadable fechaModificacion. That
                     // aborts the whole loop into the catch, and the lists added before it remain.
@@ -160,12 +160,12 @@ public partial class ApiController : MonoBehaviour
     {
         string listasURL = DEFAULT_API + LISTA_ITEMS;
 
-        IdListaItemViewModel credenciales = new IdListaItemViewModel
+        IdListaItemViewModel requestData = new IdListaItemViewModel
         {
             IdListaItem = idListaItem
         };
 
-        UnityWebRequest listaRequest = CreateRequestData(listasURL, RequestType.POST, credenciales);
+        UnityWebRequest listaRequest = CreateRequestData(listasURL, RequestType.POST, requestData);
 
         yield return listaRequest.SendWebRequest();
         string Response = listaRequest.downloadHandler.text;
@@ -293,14 +293,14 @@ public partial class ApiController : MonoBehaviour
     /// </summary>
     public IEnumerator ObtenerServiciosAPI(int idSucursal)
     {
-        string listasURL = DEFAULT_API + OBTENER_SERVICIOS;
+        string serviciosURL = DEFAULT_API + OBTENER_SERVICIOS;
 
-        TraerServiciosViewModel credenciales = new TraerServiciosViewModel
+        TraerServiciosViewModel requestData = new TraerServiciosViewModel
         {
             IdSucursal = idSucursal
         };
 
-        UnityWebRequest request = CreateRequestData(listasURL, RequestType.POST, credenciales);
+        UnityWebRequest request = CreateRequestData(serviciosURL, RequestType.POST, requestData);
 
         yield return request.SendWebRequest();
         string Response = request.downloadHandler.text;
@@ -607,9 +607,9 @@ public partial class ApiController : MonoBehaviour
     public IEnumerator ListarCategoriasAPI()
     {
 
-        string categproeisURL = DEFAULT_API + GET_CATEGORIAS;
+        string categoriasURL = DEFAULT_API + GET_CATEGORIAS;
 
-        UnityWebRequest categoriaRequest = CreateRequestData(categproeisURL, RequestType.GET, null);
+        UnityWebRequest categoriaRequest = CreateRequestData(categoriasURL, RequestType.GET, null);
 
         yield return categoriaRequest.SendWebRequest();
 
@@ -810,7 +810,7 @@ public partial class ApiController : MonoBehaviour
 
         yield return ClientesRequest.SendWebRequest();
 
-        // Parsed outside the try, like the category list, so a parse exception is not caught here.
+        // Parsed outside the try, so a parse exception is not caught here.
         var responses = JSON.Parse(ClientesRequest.downloadHandler.text);
         // Clients are cleared before the success check, so an error response leaves the list
         // empty.
@@ -891,14 +891,14 @@ public partial class ApiController : MonoBehaviour
     /// </summary>
     public IEnumerator ConsultarClienteAPI(string _rut)
     {
-        string consultaDatosPersonaURL = DEFAULT_API + CONSULTA_CLIENTE;
+        string consultaClienteURL = DEFAULT_API + CONSULTA_CLIENTE;
 
-        CredencialesCliente credenciles = new CredencialesCliente
+        CredencialesCliente credenciales = new CredencialesCliente
         {
             rut = _rut
         };
 
-        UnityWebRequest ClientesRequest = CreateRequestData(consultaDatosPersonaURL, RequestType.POST, credenciles);
+        UnityWebRequest ClientesRequest = CreateRequestData(consultaClienteURL, RequestType.POST, credenciales);
 
         yield return ClientesRequest.SendWebRequest();
 
@@ -972,7 +972,7 @@ public partial class ApiController : MonoBehaviour
     }
     public void ConsultarDatosEmpresa(string rut)
     {
-        Debug.Log($"ConsultarDatosEmpresa");
+        Debug.Log("ConsultarDatosEmpresa");
         StartCoroutine(ConsultarDataEmpresaAPI(rut));
     }
     /// <summary>
@@ -982,12 +982,12 @@ public partial class ApiController : MonoBehaviour
     {
         string consultaDatosEmpresaURL = DEFAULT_API + DATA_EMPRESA;
 
-        CredencialesCliente credenciles = new CredencialesCliente
+        CredencialesCliente credenciales = new CredencialesCliente
         {
             rut = _rut
         };
 
-        UnityWebRequest ClientesRequest = CreateRequestData(consultaDatosEmpresaURL, RequestType.POST, credenciles);
+        UnityWebRequest ClientesRequest = CreateRequestData(consultaDatosEmpresaURL, RequestType.POST, credenciales);
 
         yield return ClientesRequest.SendWebRequest();
 
@@ -1075,9 +1075,9 @@ public partial class ApiController : MonoBehaviour
     /// </summary>
     public IEnumerator AltaOModificacionClienteEmpresaAPI(ClienteEmpresa ce)
     {
-        string altaClientetURL = DEFAULT_API + ALTA_CLIENTE_EMPRESA;
+        string altaClienteURL = DEFAULT_API + ALTA_CLIENTE_EMPRESA;
 
-        UnityWebRequest ClientesRequest = CreateRequestData(altaClientetURL, RequestType.POST, ce);
+        UnityWebRequest ClientesRequest = CreateRequestData(altaClienteURL, RequestType.POST, ce);
 
         yield return ClientesRequest.SendWebRequest();
 

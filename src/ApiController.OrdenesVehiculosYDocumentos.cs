@@ -38,13 +38,13 @@ public partial class ApiController : MonoBehaviour
         
         try
         {
-            JSONObject loginObject = (JSONObject)JSON.Parse(responseText);
+            JSONObject ordenesObject = (JSONObject)JSON.Parse(responseText);
 
             // SimpleJSON reads a missing key as false, so a response without "success" counts as a
             // failure.
-            if (!loginObject["success"].AsBool)
+            if (!ordenesObject["success"].AsBool)
             {
-                Modal.Raise(loginObject["error"]);
+                Modal.Raise(ordenesObject["error"]);
             }
             else
             {
@@ -52,12 +52,11 @@ public partial class ApiController : MonoBehaviour
                 // previous results. If a conversion throws partway through, the list keeps the
                 // orders read so far and OrdenesRecibidas is not raised.
                 DataManager.Instance.ordenesConsultadas.Clear();
-                var jsonArrayOrdenes = loginObject["objetoGenerico"].AsArray;
+                var jsonArrayOrdenes = ordenesObject["objetoGenerico"].AsArray;
 
                 foreach (KeyValuePair<string,JSONNode> node in jsonArrayOrdenes)
                 {
-                    JSONNode ordenNode = node;
-                    OrdenDeTrabajo orden = ConvertirJSONAOrden(ordenNode);
+                    OrdenDeTrabajo orden = ConvertirJSONAOrden(node);
                     DataManager.Instance.ordenesConsultadas.Add(orden);
                 }
                 OrdenesRecibidas.Raise();
@@ -98,21 +97,20 @@ public partial class ApiController : MonoBehaviour
         
         try
         {
-            JSONObject loginObject = (JSONObject)JSON.Parse(responseText);
+            JSONObject ordenesObject = (JSONObject)JSON.Parse(responseText);
 
-            if (!loginObject["success"].AsBool)
+            if (!ordenesObject["success"].AsBool)
             {
-                Modal.Raise(loginObject["error"]);
+                Modal.Raise(ordenesObject["error"]);
             }
             else
             {
                 DataManager.Instance.ordenesConsultadas.Clear();
-                var jsonArrayOrdenes = loginObject["objetoGenerico"].AsArray;
+                var jsonArrayOrdenes = ordenesObject["objetoGenerico"].AsArray;
 
                 foreach (KeyValuePair<string,JSONNode> node in jsonArrayOrdenes)
                 {
-                    JSONNode ordenNode = node;
-                    OrdenDeTrabajo orden = ConvertirJSONAOrden(ordenNode);
+                    OrdenDeTrabajo orden = ConvertirJSONAOrden(node);
                     DataManager.Instance.ordenesConsultadas.Add(orden);
                 }
                 OrdenesRecibidas.Raise();
@@ -149,21 +147,20 @@ public partial class ApiController : MonoBehaviour
         
         try
         {
-            JSONObject loginObject = (JSONObject)JSON.Parse(responseText);
+            JSONObject ordenesObject = (JSONObject)JSON.Parse(responseText);
 
-            if (!loginObject["success"].AsBool)
+            if (!ordenesObject["success"].AsBool)
             {
-                Modal.Raise(loginObject["error"]);
+                Modal.Raise(ordenesObject["error"]);
             }
             else
             {
                 DataManager.Instance.ordenesConsultadas.Clear();
-                var jsonArrayOrdenes = loginObject["objetoGenerico"].AsArray;
+                var jsonArrayOrdenes = ordenesObject["objetoGenerico"].AsArray;
 
                 foreach (KeyValuePair<string,JSONNode> node in jsonArrayOrdenes)
                 {
-                    JSONNode ordenNode = node;
-                    OrdenDeTrabajo orden = ConvertirJSONAOrden(ordenNode);
+                    OrdenDeTrabajo orden = ConvertirJSONAOrden(node);
                     DataManager.Instance.ordenesConsultadas.Add(orden);
                 }
                 OrdenesRecibidas.Raise();
@@ -235,7 +232,7 @@ public partial class ApiController : MonoBehaviour
             Trasera = ordenNode["trasera"],
             Delantera = ordenNode["delantera"],
             ProximoServicio = ordenNode["proximoServicio"].AsInt,
-            Solicitante = (ordenNode["solicitante"]),
+            Solicitante = ordenNode["solicitante"],
             IdEstadoNotificacionOT = ordenNode["idEstadoNotificacionOT"] != null &&
                                      !ordenNode["idEstadoNotificacionOT"].IsNull
                 ? ordenNode["idEstadoNotificacionOT"].AsInt
@@ -311,9 +308,9 @@ public partial class ApiController : MonoBehaviour
         
         try
         {
-            JSONObject loginObject = (JSONObject)JSON.Parse(responseText);
+            JSONObject operadoresObject = (JSONObject)JSON.Parse(responseText);
 
-            if (!loginObject["success"].AsBool)
+            if (!operadoresObject["success"].AsBool)
             {
                 Modal.Raise("Sin Operadores ingresado en esta OT");
             }
@@ -323,9 +320,9 @@ public partial class ApiController : MonoBehaviour
                 // This list is shared with ObtenerServiciosPorOperadorAPI, so whichever call
                 // finishes last decides its contents.
                 DataManager.Instance.operadoresConsultados.Clear();
-                var jsonArrayOrdenes = loginObject["objetoGenerico"].AsArray;
+                var jsonArrayOperadores = operadoresObject["objetoGenerico"].AsArray;
 
-                foreach (KeyValuePair<string,JSONNode> node in jsonArrayOrdenes)
+                foreach (KeyValuePair<string,JSONNode> node in jsonArrayOperadores)
                 {
                     JSONNode operadorNode = node;
                     // ValorServicio passes through float, which keeps about 7 significant digits:
@@ -395,9 +392,9 @@ public partial class ApiController : MonoBehaviour
             {
                
                 DataManager.Instance.operadoresConsultados.Clear();
-                var jsonArrayOrdenes = serviciosObject["objetoGenerico"].AsArray;
+                var jsonArrayServicios = serviciosObject["objetoGenerico"].AsArray;
 
-                foreach (KeyValuePair<string,JSONNode> node in jsonArrayOrdenes)
+                foreach (KeyValuePair<string,JSONNode> node in jsonArrayServicios)
                 {
                     JSONNode operadorNode = node;
                     OperadorServicio operador = new OperadorServicio()
@@ -719,13 +716,13 @@ public partial class ApiController : MonoBehaviour
     {
         string uri = DEFAULT_API + OBTENER_DOCUMENTOS_POR_TIPOS;
 
-        DocumentosPorTiposViewModel documentosRequestById = new DocumentosPorTiposViewModel()
+        DocumentosPorTiposViewModel viewModel = new DocumentosPorTiposViewModel()
         {
             IdSucursal = idSucursal,
             IdsTipoDocumento = idsTipoDocumento
         };
 
-        using UnityWebRequest documentoRequest = CreateRequestData(uri, RequestType.POST,documentosRequestById);
+        using UnityWebRequest documentoRequest = CreateRequestData(uri, RequestType.POST,viewModel);
         yield return documentoRequest.SendWebRequest();
 
         string responseText = documentoRequest.downloadHandler.text;
@@ -747,8 +744,7 @@ public partial class ApiController : MonoBehaviour
 
             foreach (KeyValuePair<string,JSONNode> node in jsonArrayDocumentos)
             {
-                JSONNode documentoNode = node;
-                Documento documento = ConvertirJSONADocumento(documentoNode);
+                Documento documento = ConvertirJSONADocumento(node);
                 DataManager.Instance.documentos.Add(documento);
             }
             DocumentosRecibidos.Raise();
@@ -781,13 +777,13 @@ public partial class ApiController : MonoBehaviour
     {
         string uri = DEFAULT_API + OBTENER_DOCUMENTOS_POR_TIPO;
 
-        DocumentoPorTipoViewModel documentosRequestById = new DocumentoPorTipoViewModel()
+        DocumentoPorTipoViewModel viewModel = new DocumentoPorTipoViewModel()
         {
             IdSucursal = idSucursal,
             IdTipoDocumento = idTipoDocumento
         };
 
-        using UnityWebRequest request = CreateRequestData(uri, RequestType.POST,documentosRequestById);
+        using UnityWebRequest request = CreateRequestData(uri, RequestType.POST,viewModel);
         yield return request.SendWebRequest();
 
         string responseText = request.downloadHandler.text;
@@ -807,8 +803,7 @@ public partial class ApiController : MonoBehaviour
 
             foreach (KeyValuePair<string,JSONNode> node in jsonArrayDocumentos)
             {
-                JSONNode documentoNode = node;
-                Documento documento = ConvertirJSONADocumento(documentoNode);
+                Documento documento = ConvertirJSONADocumento(node);
                 DataManager.Instance.documentos.Add(documento);
             }
 

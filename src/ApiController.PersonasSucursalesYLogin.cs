@@ -22,16 +22,16 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
-            if (!googleSearch["success"].AsBool)
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
+            if (!responseJson["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
             }
             else
             {
                 OffCargaScreen.Raise();
-                Modal.Raise(googleSearch["mensaje"]);
+                Modal.Raise(responseJson["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
         }
@@ -49,19 +49,19 @@ public partial class ApiController : MonoBehaviour
     public IEnumerator TestURI(string route)
     {
         string uri = DEFAULT_API + route;
-        UnityWebRequest ClientesRequest = CreateRequestData(uri, RequestType.GET);
-        yield return ClientesRequest.SendWebRequest();
-        JSONNode googleSearch = JSON.Parse(ClientesRequest.downloadHandler.text);
+        UnityWebRequest request = CreateRequestData(uri, RequestType.GET);
+        yield return request.SendWebRequest();
+        JSONNode responseJson = JSON.Parse(request.downloadHandler.text);
 
         try
         {
-            Debug.Log(googleSearch);
+            Debug.Log(responseJson);
         }
         catch (Exception e)
         {
             Debug.Log("Error " + e);
         }
-        ClientesRequest.Dispose();
+        request.Dispose();
     }
 
     public IEnumerator ConsultarDataPersonaAPI(string _rut)
@@ -83,12 +83,12 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
                 OffCargaScreen.Raise();
-                RespuestaConsultaCliente.Raise(googleSearch["error"]);
+                RespuestaConsultaCliente.Raise(responseJson["error"]);
             }
             else
             {
@@ -98,22 +98,22 @@ public partial class ApiController : MonoBehaviour
                     // reported by the inner catch and leaves ParticularConsultado null.
                     DatosParticular datos = new DatosParticular()
                     {
-                        id_rut = googleSearch["objetoGenerico"]["id_rut"],
-                        nombre = googleSearch["objetoGenerico"]["nombre"],
-                        fecha_nacimiento = googleSearch["objetoGenerico"]["fecha_nacimiento"],
-                        direccion = googleSearch["objetoGenerico"]["direccion"],
-                        comuna = googleSearch["objetoGenerico"]["comuna"],
-                        ciudad = googleSearch["objetoGenerico"]["ciudad"],
-                        telefono_principal = googleSearch["objetoGenerico"]["telefono_principal"],
-                        telefono_secundario = googleSearch["objetoGenerico"]["telefono_secundario"],
-                        email = googleSearch["objetoGenerico"]["email"]
+                        id_rut = responseJson["objetoGenerico"]["id_rut"],
+                        nombre = responseJson["objetoGenerico"]["nombre"],
+                        fecha_nacimiento = responseJson["objetoGenerico"]["fecha_nacimiento"],
+                        direccion = responseJson["objetoGenerico"]["direccion"],
+                        comuna = responseJson["objetoGenerico"]["comuna"],
+                        ciudad = responseJson["objetoGenerico"]["ciudad"],
+                        telefono_principal = responseJson["objetoGenerico"]["telefono_principal"],
+                        telefono_secundario = responseJson["objetoGenerico"]["telefono_secundario"],
+                        email = responseJson["objetoGenerico"]["email"]
                     };
 
                     // The data is stored before the events are raised so handlers of
                     // RespuestaDatosPersona can read it.
                     DataManager.ParticularConsultado = datos;
                     OffCargaScreen.Raise();
-                    RespuestaConsultaCliente.Raise(googleSearch["mensaje"]);
+                    RespuestaConsultaCliente.Raise(responseJson["mensaje"]);
                     RespuestaDatosPersona.Raise();
 
                 }
@@ -318,18 +318,18 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
                 // On a failure reply this ends the coroutine before RetirosMensualesRecibidos is
                 // raised, but the finally below still runs, so the loading screen is closed and
                 // the request disposed on this path too.
                 yield break;
             }
 
-            var retiros = ConvertirJSONARetiros(googleSearch["objetoGenerico"]);
+            var retiros = ConvertirJSONARetiros(responseJson["objetoGenerico"]);
             // This assigns the list returned by ConvertirJSONARetiros; the cleared list above is
             // not reused.
             DataManager.Instance.retirosDelMes = retiros;
@@ -569,20 +569,20 @@ public partial class ApiController : MonoBehaviour
 
             try
             {
-                var googleSearch = (JSONObject)JSON.Parse(response);
+                var responseJson = (JSONObject)JSON.Parse(response);
 
-                if (!googleSearch["success"].AsBool)
+                if (!responseJson["success"].AsBool)
                 {
                     // When the reply has no mensaje, the cast yields null and the fixed text is
                     // shown instead.
-                    var serverError = (string)googleSearch["mensaje"] ?? "Error desconocido del servidor";
+                    var serverError = (string)responseJson["mensaje"] ?? "Error desconocido del servidor";
                     Debug.LogError("Error del servidor: " + serverError);
                     Modal.Raise(serverError);
                 }
                 else
                 {
                     // The same fallback applies to the success message.
-                    var successMessage = (string)googleSearch["mensaje"] ?? "Operación completada con éxito";
+                    var successMessage = (string)responseJson["mensaje"] ?? "Operación completada con éxito";
                     Debug.Log(successMessage);
                     Modal.Raise(successMessage);
                     SucursalModificacionOAltaExitoso.Raise();
@@ -683,15 +683,15 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            var googleSearch = JSON.Parse(response);
+            var responseJson = JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
             }
             else
             {
-                Modal.Raise(googleSearch["mensaje"]);
+                Modal.Raise(responseJson["mensaje"]);
                 PlazaModificacionOAltaExitoso.Raise();
             }
         }
@@ -718,15 +718,15 @@ public partial class ApiController : MonoBehaviour
         
         try
         {
-            var googleSearch = (JSONObject)JSON.Parse(response);
+            var responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
                 yield break;
             }
 
-            var resultadoObj = googleSearch["objetoGenerico"].AsObject;
+            var resultadoObj = responseJson["objetoGenerico"].AsObject;
 
             var retiroCreado = new RetiroResultViewModel
             {
@@ -791,17 +791,17 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
             }
             else
             {
                 // As with the monthly list, a new list replaces retirosDelDia rather than filling
                 // the cleared one.
-                List<RetiroResultViewModel> retiros = ConvertirJSONARetiros(googleSearch["objetoGenerico"]);
+                List<RetiroResultViewModel> retiros = ConvertirJSONARetiros(responseJson["objetoGenerico"]);
                 DataManager.Instance.retirosDelDia = retiros;
 
                 RetirosDiariosRecibidos.Raise();
@@ -816,8 +816,7 @@ public partial class ApiController : MonoBehaviour
         }
         finally
         {
-            // The finally closes the loading screen on every path, including the early exits and
-            // the catch.
+            // The finally closes the loading screen on every path, including the catch.
             OffCargaScreen.Raise();
             retirosRequest.Dispose();
         }
@@ -851,18 +850,18 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise(googleSearch["error"]);
+                Modal.Raise(responseJson["error"]);
                 // As in the per-caja variant, leaving early here still runs the finally, which
                 // closes the loading screen and disposes the request; RetirosMensualesRecibidos is
                 // raised only when conversion succeeds.
                 yield break;
             }
 
-            List<RetiroResultViewModel> retiros = ConvertirJSONARetiros(googleSearch["objetoGenerico"]);
+            List<RetiroResultViewModel> retiros = ConvertirJSONARetiros(responseJson["objetoGenerico"]);
             DataManager.Instance.retirosDelMes = retiros;
 
             RetirosMensualesRecibidos.Raise();
@@ -931,23 +930,23 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
                 // A rejected authorisation shows mensaje and error joined by a space. No
                 // credentials are stored and no event is raised.
-                Modal.Raise((string)googleSearch["mensaje"] + " " + (string)googleSearch["error"]);
+                Modal.Raise((string)responseJson["mensaje"] + " " + (string)responseJson["error"]);
             }
             else
             {
                 CredencialesColaborador credenciales = new CredencialesColaborador()
                 {
-                    id = googleSearch["objetoGenerico"]["id"].AsInt,
-                    nombre = googleSearch["objetoGenerico"]["nombre"],
-                    cargo = googleSearch["objetoGenerico"]["cargo"],
-                    sucursal = googleSearch["objetoGenerico"]["sucursal"],
-                    id_sucursal = googleSearch["objetoGenerico"]["id_sucursal"].AsInt,
+                    id = responseJson["objetoGenerico"]["id"].AsInt,
+                    nombre = responseJson["objetoGenerico"]["nombre"],
+                    cargo = responseJson["objetoGenerico"]["cargo"],
+                    sucursal = responseJson["objetoGenerico"]["sucursal"],
+                    id_sucursal = responseJson["objetoGenerico"]["id_sucursal"].AsInt,
                 };
 
 
@@ -1015,22 +1014,22 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            JSONObject googleSearch = (JSONObject)JSON.Parse(response);
+            JSONObject responseJson = (JSONObject)JSON.Parse(response);
 
-            if (!googleSearch["success"].AsBool)
+            if (!responseJson["success"].AsBool)
             {
-                Modal.Raise((string)googleSearch["mensaje"] + (string)googleSearch["error"]);
+                Modal.Raise((string)responseJson["mensaje"] + (string)responseJson["error"]);
             }
             else
             {
                 CredencialesColaborador credenciales = new CredencialesColaborador()
                 {
-                    Token = googleSearch["objetoGenerico"]["Token"],
-                    id = googleSearch["objetoGenerico"]["id"].AsInt,
-                    nombre = googleSearch["objetoGenerico"]["nombre"],
-                    cargo = googleSearch["objetoGenerico"]["cargo"],
-                    sucursal = googleSearch["objetoGenerico"]["sucursal"],
-                    id_sucursal = googleSearch["objetoGenerico"]["id_sucursal"].AsInt,
+                    Token = responseJson["objetoGenerico"]["Token"],
+                    id = responseJson["objetoGenerico"]["id"].AsInt,
+                    nombre = responseJson["objetoGenerico"]["nombre"],
+                    cargo = responseJson["objetoGenerico"]["cargo"],
+                    sucursal = responseJson["objetoGenerico"]["sucursal"],
+                    id_sucursal = responseJson["objetoGenerico"]["id_sucursal"].AsInt,
                 };
 
 
