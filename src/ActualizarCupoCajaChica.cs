@@ -31,7 +31,7 @@ public class ActualizarCupoCajaChica : MonoBehaviour
 
     public void ActualizarCupo()
     {
-        if (ValidarActualziarCredito())
+        if (ValidarActualizarCredito())
         {
             ApiController.Instance.ModificarCupoCajaChica(NuevoCupo);
         }
@@ -42,7 +42,7 @@ public class ActualizarCupoCajaChica : MonoBehaviour
         }
     }
 
-    public bool ValidarActualziarCredito()
+    public bool ValidarActualizarCredito()
     {
         bool validacion = true;
         warning = "Revisar los siguientes valores : ";

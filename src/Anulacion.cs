@@ -32,7 +32,6 @@ public class Anulacion : MonoBehaviour
             DataManager.Instance.Credenciales != null &&
             DataManager.Instance.documentoConsultado != null)
         {
-            int cajero = DataManager.Instance.Credenciales.id;
 
             NombreCajero.text = DataManager.Instance.Credenciales.nombre;
             Cliente.text = DataManager.Instance.documentoConsultado.NombreReceptor;

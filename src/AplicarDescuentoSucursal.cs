@@ -128,7 +128,7 @@ public class AplicarDescuentoSucursal : MonoBehaviour
             // This is a 1-based position over the whole list, so with 10 per page the first row of
             // page 2 is 11.
             int pos = i + 1;
-            PopularDatosProducto(pos, fila, descuento);
+            PopularDatosDescuento(pos, fila, descuento);
 
             // Alternar los colores
             if (i % 2 == 0)
@@ -144,7 +144,7 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         ActualizarTextoPaginacion();
     }
 
-    private void PopularDatosProducto(int pos, FilaDescuentoSucursalPOS f, Descuento d)
+    private void PopularDatosDescuento(int pos, FilaDescuentoSucursalPOS f, Descuento d)
     {
 
         decimal precioOriginal = POS.TOTAL;
@@ -157,8 +157,8 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         f.Numero.text = pos.ToString();
         f.NombreDescuento.text = $"{d.NombreDescuento}";
         f.Porcentaje.text = $"{d.PorcentajeDescuento}";
-        f.PrecioConDescuento.text = $"{precioConDescuento.ToString("N0", CultureInfo.GetCultureInfo("es-ES"))}";
-        f.SetIdDescuento((int)d.Id);
+        f.PrecioConDescuento.text = precioConDescuento.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
+        f.SetIdDescuento(d.Id);
     }
 
     /// <summary>
@@ -253,9 +253,9 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         ActualizarPagina();
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log($"RespuestaConsulta {_string}");
-        Modal.Raise(_string);
+        Debug.Log($"RespuestaConsulta {mensaje}");
+        Modal.Raise(mensaje);
     }
 }

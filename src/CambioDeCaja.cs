@@ -27,8 +27,8 @@ public class CambioDeCaja : MonoBehaviour
         List<DropdownOption> CajasDropOptions = new List<DropdownOption>    ();
         foreach (Caja c in DataManager.Instance.cajasConsultadas) 
         {
-            DropdownOption SucursalOption = new DropdownOption(c.NombreCaja, c.Id);
-            CajasDropOptions.Add(SucursalOption);
+            DropdownOption cajaOption = new DropdownOption(c.NombreCaja, c.Id);
+            CajasDropOptions.Add(cajaOption);
         }
         CajasDropdown.SetOptions(CajasDropOptions);
     }

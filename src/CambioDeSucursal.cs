@@ -32,7 +32,7 @@ public class CambioDeSucursal : MonoBehaviour
 
     public void CambiarSucursal()
     {
-        if (ValidarCambioDeSursal())
+        if (ValidarCambioDeSucursal())
         {
             DataManager.Instance.AsignarSucursal(SucursalDropdown.SelectedId.Value);
             // sucursalActual is read after AsignarSucursal, so the cajas requested belong to the
@@ -50,7 +50,7 @@ public class CambioDeSucursal : MonoBehaviour
     }
 
     string warning = "";
-    private bool ValidarCambioDeSursal()
+    private bool ValidarCambioDeSucursal()
     {
         bool rta = true;
         // Both null and -1 mean that no branch is chosen.
@@ -81,10 +81,10 @@ public class CambioDeSucursal : MonoBehaviour
         // SelectedId.Value throws InvalidOperationException when no plaza is selected.
         // OnPlazaDropdownValueChanged checks for null before calling this.
         int selectedPlazaId = PlazasDropdown.SelectedId.Value;
-        var f = DataManager.Instance.ObtenerSucursalesPorPlaza(selectedPlazaId);
+        var sucursales = DataManager.Instance.ObtenerSucursalesPorPlaza(selectedPlazaId);
 
         // An empty result shows a notice and leaves the branch dropdown with no options.
-        if (f == null || f.Count == 0)
+        if (sucursales == null || sucursales.Count == 0)
         {
             OutText.text = "No hay sucursales disponibles para la plaza seleccionada";
         }
@@ -92,7 +92,7 @@ public class CambioDeSucursal : MonoBehaviour
         OutText.text = "";
         
 
-        foreach (Sucursal s in f)
+        foreach (Sucursal s in sucursales)
         {
             DropdownOption SucursalOption = new DropdownOption(s.Nombre, s.id);
             SucursalDropOptions.Add(SucursalOption);

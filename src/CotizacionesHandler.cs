@@ -190,8 +190,6 @@ public class CotizacionesHandler : MonoBehaviour
         DataManager.Instance.documentoConsultado = documentoConsultado;
         DataManager.Instance.documentoParaImpresion = documentoConsultado;
 
-        NumeroDocumentoText.text = documentoConsultado.NumeroDocumento.ToString();
-
         NumeroDocumentoText.text = "N. Documento : " + documentoConsultado.NumeroDocumento.ToString();
         Rut_Text.text = "Rut : " + documentoConsultado.RutReceptor;
         NombreCliente_Text.text = "Cliente : " + documentoConsultado.NombreReceptor;

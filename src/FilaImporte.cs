@@ -32,7 +32,7 @@ public class FilaImporte : MonoBehaviour
         return monto;
     }
 
-    public string GetComprovante()
+    public string GetComprobante()
     {
         return Comprobante.text;
     }

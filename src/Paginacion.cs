@@ -4,7 +4,7 @@ public class Paginacion
     // Productos que se muestran por página (por ejemplo 20)
     public int ProductosPorPagina { get; set; }
 
-    // Página actual (empieza en 0)
+    // Página actual (empieza en 1)
     public int PaginaActual { get; private set; }
 
     // Total de productos en la lista
@@ -15,12 +15,11 @@ public class Paginacion
     public int TotalPaginas => Mathf.CeilToInt((float)TotalProductos / ProductosPorPagina);
 
     // Constructor para inicializar totalProductos y productosPorPagina
-    public Paginacion(int totalProductos, int productosPorPagina, int paginactual = 1)
+    public Paginacion(int totalProductos, int productosPorPagina, int paginaActual = 1)
     {
         TotalProductos = totalProductos;
         ProductosPorPagina = productosPorPagina;
-        int nuevaPagina = TotalPaginas;
-        PaginaActual = Mathf.Clamp(paginactual, 1, Mathf.Max(1, nuevaPagina));
+        PaginaActual = Mathf.Clamp(paginaActual, 1, Mathf.Max(1, TotalPaginas));
     }
 
     public void SiguientePagina()

@@ -242,7 +242,7 @@ public void CalcularTotales()
         {
             int tipoPago = fila.GetTipoPago();
             decimal monto = fila.GetAbono();
-            string comprobante = fila.GetComprovante();
+            string comprobante = fila.GetComprobante();
 
             ImporteViewModel imp = new ImporteViewModel()
             {
@@ -262,7 +262,6 @@ public void CalcularTotales()
         }
 
         TotalAbonado = TotalCalculado;
-        TotalAbonado = TotalCalculado;
     }
 
     public void UpdateTotalesText()
@@ -270,7 +269,7 @@ public void CalcularTotales()
         UpdateTotalCopiable();
         UpdateRemanenteCopiable();
 
-        totalAbonadoText.text = $"{FormatToThousands(TotalAbonado)}";
+        totalAbonadoText.text = FormatToThousands(TotalAbonado);
         UpdateVueltoText();
     }
     private void UpdateVueltoText()
@@ -411,7 +410,7 @@ public void CalcularTotales()
         foreach (FilaImporte filaImp in ImportesUI)
         {
             int tipoPago = filaImp.GetTipoPago();
-            string comprobante = filaImp.GetComprovante();
+            string comprobante = filaImp.GetComprobante();
 
             if (tipoPago != 1 && string.IsNullOrEmpty(comprobante))
             {

@@ -94,7 +94,7 @@ public class UsarCreditoCliente : MonoBehaviour
             }
             else if (monto <= 0)
             {
-                warning = warning + $"El monto a utilizar debe ser mayor que cero, ";
+                warning = warning + "El monto a utilizar debe ser mayor que cero, ";
                 isValid = false;
             }
             else
@@ -104,7 +104,7 @@ public class UsarCreditoCliente : MonoBehaviour
         }
         else
         {
-            warning = warning + $"El monto del cupo no es válido, ";
+            warning = warning + "El monto del cupo no es válido, ";
             isValid = false;
         }
 

@@ -39,7 +39,7 @@ public class UtilizarCajaChica : MonoBehaviour
 
     public void Retiro()
     {
-        if (ValidarRetirDeCajaChica())
+        if (ValidarRetiroDeCajaChica())
         {
             ApiController.Instance.RegistrarMovimientoCajaChica(Abono);
         }
@@ -50,7 +50,7 @@ public class UtilizarCajaChica : MonoBehaviour
         }
     }
 
-    public bool ValidarRetirDeCajaChica()
+    public bool ValidarRetiroDeCajaChica()
     {
         bool isValid = true;
         warning = "Revisar los siguientes valores : ";
@@ -88,7 +88,7 @@ public class UtilizarCajaChica : MonoBehaviour
             }
             else if (monto <= 0)
             {
-                warning = warning + $"El monto debe ser mayor que cero, ";
+                warning = warning + "El monto debe ser mayor que cero, ";
                 isValid = false;
             }
             else
@@ -98,7 +98,7 @@ public class UtilizarCajaChica : MonoBehaviour
         }
         else
         {
-            warning = warning + $"El monto no es válido, ";
+            warning = warning + "El monto no es válido, ";
             isValid = false;
         }
 

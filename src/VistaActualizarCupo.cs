@@ -33,7 +33,7 @@ public class VistaActualizarCupo : MonoBehaviour
 
     public void ActualizarCupo()
     {
-        if (ValidarActualziarCredito())
+        if (ValidarActualizarCredito())
         {
             ApiController.Instance.ActualizarCupoCredito(NuevoCupo);
         }
@@ -44,7 +44,7 @@ public class VistaActualizarCupo : MonoBehaviour
         }
     }
 
-    public bool ValidarActualziarCredito()
+    public bool ValidarActualizarCredito()
     {
         bool isValid = true;
         warning = "Revisar los siguientes valores : ";

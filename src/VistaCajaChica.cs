@@ -146,8 +146,7 @@ public class VistaCajaChica : MonoBehaviour
         f.Comentario.text = h.Descripcion;
         f.Colaborador.text = h.NombreColaborador;
         f.TipoMovimento.text = h.TipoMovimiento;
-        decimal Monto = h.Monto;
-        f.Monto.text = Math.Round(Monto).ToString("N0", cultura);
+        f.Monto.text = Math.Round(h.Monto).ToString("N0", cultura);
     }
 
     public void LimpiarFormulatio()

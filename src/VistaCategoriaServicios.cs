@@ -23,7 +23,7 @@ public class VistaCategoriaServicios : MonoBehaviour
 
     private void OnEnable()
     {
-        PopulateDropdownTipoServico();
+        PopulateDropdownTipoServicio();
         LimpiarFormulario();
         CategoriaDropdown.OnValueChanged.AddListener(OnCategoriaDropdownValueChanged);
     }
@@ -39,7 +39,7 @@ public class VistaCategoriaServicios : MonoBehaviour
         }
     }
 
-    private void PopulateDropdownTipoServico()
+    private void PopulateDropdownTipoServicio()
     {
         List<DropdownOption> options = new List<DropdownOption>();
 
@@ -47,7 +47,7 @@ public class VistaCategoriaServicios : MonoBehaviour
 
         if(tiposServicios == null || tiposServicios.Count <= 0)
         {
-           OutConsultaText.text = $"No hay Categorias disponibles";
+           OutConsultaText.text = "No hay Categorias disponibles";
         }
         else
         {
@@ -121,13 +121,13 @@ public class VistaCategoriaServicios : MonoBehaviour
         bool isValid = true;
         AltaCatServicio = new AltaModificarTipoServicioViewModel();
         warning = "Revisar los siguientes valores : ";
-        string Codigo = NombreCategoriaNueva_field.GetInput();
+        string Nombre = NombreCategoriaNueva_field.GetInput();
 
         AltaCatServicio.Id = null;
 
-        if (Codigo != "")
+        if (Nombre != "")
         {
-            AltaCatServicio.TipoServicioNombre = Codigo;
+            AltaCatServicio.TipoServicioNombre = Nombre;
         }
         else
         {
@@ -142,7 +142,7 @@ public class VistaCategoriaServicios : MonoBehaviour
         bool isValid = true;
         AltaCatServicio = new AltaModificarTipoServicioViewModel();
         warning = "Revisar los siguientes valores : ";
-        string CodigoNuevo = NombreModificaCategoria_field.GetInput();
+        string NombreNuevo = NombreModificaCategoria_field.GetInput();
 
         AltaCatServicio.Id = null ;
 
@@ -156,9 +156,9 @@ public class VistaCategoriaServicios : MonoBehaviour
             AltaCatServicio.Id = CategoriaDropdown.SelectedId.Value;
         }
 
-        if (CodigoNuevo != "")
+        if (NombreNuevo != "")
         {
-            AltaCatServicio.TipoServicioNombre = CodigoNuevo;
+            AltaCatServicio.TipoServicioNombre = NombreNuevo;
         }
         else
         {
