@@ -686,7 +686,7 @@ public partial class ApiController : MonoBehaviour
         yield return medidaRequest.SendWebRequest();
 
         var data = JSON.Parse(medidaRequest.downloadHandler.text);
-        DataManager.Instance.LimpiarMedias();
+        DataManager.Instance.LimpiarMedidas();
 
         try
         {

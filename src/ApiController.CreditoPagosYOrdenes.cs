@@ -169,7 +169,7 @@ public partial class ApiController : MonoBehaviour
                 CreditoFechaModificacion = string.IsNullOrEmpty(creditoData["creditoFechaModificacion"])
                     ? null : DateTime.Parse(creditoData["creditoFechaModificacion"]),
                 DiaPago = creditoData["diaPago"].AsInt,
-                Interez = string.IsNullOrEmpty(creditoData["interez"]) ? null : float.Parse(creditoData["interez"], CultureInfo.InvariantCulture)
+                Interes = string.IsNullOrEmpty(creditoData["interez"]) ? null : float.Parse(creditoData["interez"], CultureInfo.InvariantCulture)
             };
 
             // Assigned only after every field parsed, so RespuestaCreditoCliente listeners never

@@ -337,7 +337,7 @@ public partial class ApiController : MonoBehaviour
                     IdDescuentoServicio = singleDescuento["idDescuentoServicio"].AsInt,
                     IdDescuento = singleDescuento["idDescuento"].AsInt,
                     NombreDescuento = singleDescuento["nombreDescuento"],
-                    ProcentajeDescuento = singleDescuento["procentajeDescuento"].AsFloat,
+                    PorcentajeDescuento = singleDescuento["procentajeDescuento"].AsFloat,
                     FechaInicio = singleDescuento["fechaInicio"].AsDateTime,
                     FechaTermino = singleDescuento["fechaTermino"].AsDateTime,
                     SinTermino = singleDescuento["sinTermino"].AsBool,

@@ -135,7 +135,7 @@ public class DataManager : MonoBehaviour
     public void LimpiarClientes() { clientes.Clear(); }
     public void LimpiarCategorias() { categorias.Clear(); }
     public void LimpiarMarcas() { marcas.Clear(); }
-    public void LimpiarMedias() { medidas.Clear(); }
+    public void LimpiarMedidas() { medidas.Clear(); }
 
     // Los ítems son los de la lista consultada.
     public void LimpiarItems() { listaConsultada = null; }

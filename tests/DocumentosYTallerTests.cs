@@ -324,7 +324,7 @@ public class DocumentosYTallerTests : Prueba
         Api("ObtenerDescuentosActivosPorProductoYSucursal", 1, 2);
         Assert.Equal(new[] { ("Mes del neumático", 8f) }, Dm.descuentosProductosParticular.Select(d => (d.NombreDescuento, d.PorcentajeDescuento)));
         Tiene(Api("ObtenerDescuentosActivosPorServicioYSucursal", 1, E.IdSucursal), "evento: DescuentosServiciosParticularRecibidos");
-        Assert.Equal(new[] { ("Cliente frecuente", 5f) }, Dm.descuentosServiciosParticular.Select(d => (d.NombreDescuento, d.ProcentajeDescuento)));
+        Assert.Equal(new[] { ("Cliente frecuente", 5f) }, Dm.descuentosServiciosParticular.Select(d => (d.NombreDescuento, d.PorcentajeDescuento)));
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public class CreditoCliente
     public DateTime? CreditoFechaBaja { get; set; }
     public DateTime? CreditoFechaModificacion { get; set; }
     public int DiaPago { get; set; }
-    public float? Interez { get; set; }
+    public float? Interes { get; set; }
 }
 
 [Serializable]
