@@ -6,7 +6,7 @@ using DatosWeb.Entidades;
 using ExcelDataReader;
 using Xunit;
 
-/// <summary>Los trabajos de llamada 24 a 34: documentos, pagos, facturas, listas, taller, catálogo, descuentos y diagnóstico.</summary>
+/// <summary>Las llamadas de documentos, pagos, facturas, listas, taller, catálogo, descuentos y diagnóstico.</summary>
 public class DocumentosYTallerTests : Prueba
 {
     public DocumentosYTallerTests(Entorno e) : base(e) { }

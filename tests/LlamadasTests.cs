@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-/// <summary>Los trabajos de llamada (16 a 23): las llamadas públicas de ApiController y lo que dejan en DataManager.</summary>
+/// <summary>Las llamadas públicas de ApiController y lo que dejan en DataManager.</summary>
 public class LlamadasTests : Prueba
 {
     public LlamadasTests(Entorno e) : base(e) { }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>Los trabajos de pantalla (1 a 15), hechos como los hace el cajero.</summary>
+/// <summary>Las pantallas, usadas como las usa el cajero.</summary>
 public class PantallasTests : Prueba
 {
     public PantallasTests(Entorno e) : base(e) { }

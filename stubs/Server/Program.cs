@@ -9,9 +9,9 @@ using System.Text.Json.Nodes;
 const string url = "https://localhost:32771";
 var seed = args.FirstOrDefault(a => a.EndsWith(".json"));
 if (seed != null) Db.Seed(File.ReadAllText(seed));
-Area1.Map();
-Area2.Map();
-Area3.Map();
+PersonasYSucursales.Map();
+DocumentosYPagos.Map();
+TallerYCatalogo.Map();
 
 var builder = WebApplication.CreateBuilder();
 builder.Logging.ClearProviders();

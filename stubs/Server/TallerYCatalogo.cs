@@ -1,10 +1,10 @@
-// Part of the server stand-in: area 3, taller y catálogo (órdenes, vehículos, servicios, clasificación y productos).
+// Part of the server stand-in: taller y catálogo (órdenes, vehículos, servicios, clasificación y productos).
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ClosedXML.Excel;
 
-public static class Area3
+public static class TallerYCatalogo
 {
     static readonly string[] ColumnasServicio = { "Nombre", "Descripcion", "Precio", "IdSucursal", "Minutos", "IdTipoServicio",
         "BonificacionPorcentaje", "BonificacionValor", "BonificacionTotal" };

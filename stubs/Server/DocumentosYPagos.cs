@@ -1,7 +1,7 @@
-// Part of the server stand-in: area 2, documentos, pagos, facturas, listas y descuentos.
+// Part of the server stand-in: documentos, pagos, facturas, listas y descuentos.
 using System.Text.Json.Nodes;
 
-public static class Area2
+public static class DocumentosYPagos
 {
     const string F = "yyyy-MM-ddTHH:mm:ss";
     const int Anulado = 3;

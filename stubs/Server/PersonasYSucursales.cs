@@ -1,8 +1,8 @@
-// Part of the server stand-in: area 1 (personas, sucursales, crédito, caja chica, costos y depósitos).
+// Part of the server stand-in: personas, sucursales, crédito, caja chica, costos y depósitos.
 using System.Text.Json.Nodes;
 using static Api;
 
-public static class Area1
+public static class PersonasYSucursales
 {
     static string Iso(DateTime d) => d.ToString("yyyy-MM-ddTHH:mm:ss");
     static JsonObject Fila(string tabla, int id, string idKey = "id") => Db.Find(tabla, idKey, id);
