@@ -98,6 +98,11 @@ public class PagoHandler : MonoBehaviour
     return false;
 }
 
+private decimal EfectivoAbonado()
+{
+    return Importes.Where(i => i.IdTipoPago == 1).Sum(i => i.Monto);
+}
+
     public void CalcularImporteDolares()
     {
         ImporteEnDolares = new ImporteViewModel();
@@ -192,7 +197,7 @@ public void CalcularTotales()
             OutText.text = "";
 
             // Vuelto = TotalAbonado - TotalAPagar, sin pasar del efectivo; los otros importes no pueden superar el Total a Pagar
-            decimal efectivo = Importes.Where(i => i.IdTipoPago == 1).Sum(i => i.Monto);
+            decimal efectivo = EfectivoAbonado();
             Vuelto = Math.Min(TotalAbonado - TotalAPagar, efectivo);
             if (TotalAbonado - efectivo > TotalAPagar)
                 OutText.text = "Los importes no pueden superar el Total a Pagar (sin efectivo).";
@@ -375,7 +380,7 @@ public void CalcularTotales()
             warning += " El efectivo ingresado es menor al total requerido,";
             valido = false;
         }
-        else if (TotalAbonado - Importes.Where(i => i.IdTipoPago == 1).Sum(i => i.Monto) > totalDocumento)
+        else if (TotalAbonado - EfectivoAbonado() > totalDocumento)
         {
             warning += " Los importes sin efectivo no pueden superar el Total a Pagar,";
             valido = false;
